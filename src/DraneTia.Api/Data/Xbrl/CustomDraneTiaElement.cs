@@ -1,0 +1,44 @@
+using System.Xml;
+using System.Xml.Linq;
+
+namespace DraneTia.Xbrl.Data.Xbrl;
+
+public sealed class CustomDraneTiaElement : DraneTiaTransformationBase
+{
+    private readonly XName _xname;
+    private readonly string _desciption;
+
+    public CustomDraneTiaElement(XName xname, string desciption)
+    {
+        _xname = xname;
+        _desciption = desciption;
+    }
+
+    public override string Description => _desciption;
+
+    /// <summary>
+    /// Gets the concept name.
+    /// </summary>
+    /// <returns>
+    /// A <see cref="T:System.Xml.Linq.XName" /> that contains the concept name.
+    /// </returns>
+    public override XName XName => _xname;
+
+    public override XmlQualifiedName QName => new XmlQualifiedName(
+        XName.LocalName,
+        XName.NamespaceName);
+
+    public override string NamespacePrefix => "galbemex";
+
+    public override string NamespaceName => XName.NamespaceName;
+
+    public override string PeriodType => string.Empty;
+
+    public override string GetDescription(string language) => _desciption;
+
+    #region IElement Members
+
+    public override string BalanceType => "na";
+
+    #endregion
+}

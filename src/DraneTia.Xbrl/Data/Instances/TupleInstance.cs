@@ -1,0 +1,54 @@
+#region
+
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Xml.Linq;
+using DraneTia.Xbrl.Data.Xbrl;
+
+#endregion
+
+namespace DraneTia.Xbrl.Data.Instances;
+
+[ComVisible(true)]
+public sealed class TupleInstance : ValueContainer
+{
+    private InstanceElement _element;
+
+    public TupleInstance(ValueContainer parent, InstanceElement element, InstanceDocument instanceDocument) : base(parent, instanceDocument)
+    {
+        _element = element;
+    }
+
+    public TupleInstance(Taxonomy taxonomy, InstanceElement element, InstanceDocument instanceDocument) : base(taxonomy, instanceDocument)
+    {
+        _element = element;
+    }
+
+    public InstanceElement Element => _element;
+
+    internal void AddElements(XContainer root)
+    {
+        IElement[] values = _element.Children;
+        for (var index = 0; index < values.Length; index++)
+        {
+            IElement child = values[index];
+            foreach (ValueItem valueItem in Values.Where(val => val.Element.XName == child.XName))
+            {
+                var element = valueItem.CreateXElement();
+                root.Add(element);
+            }
+        }
+    }
+
+    internal List<XElement> CreateFootnoteArcs()
+    {
+        List<XElement> result = [];
+        foreach (ValueItem valueItem in Values)
+        {
+            result.AddRange(valueItem.CreateFootnoteArcs());
+        }
+
+        return result;
+    }
+}

@@ -1,0 +1,7 @@
+namespace DraneTia.Xbrl.Data.Xlink;
+
+internal enum ArcUse
+{
+	optional,
+	prohibited
+}

@@ -1,0 +1,58 @@
+using DraneTia.Xbrl.Data.Xbrl;
+using DraneTia.Xbrl.Data.Xlink;
+using DraneTia.Xbrl.Data.Xml;
+
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace DraneTia.Xbrl.Data
+{
+    internal class ValidationFactory : LinkbaseFactory
+    {
+        public ValidationFactory(Validation validation, Uri uri, string role):base(validation, uri, "link", role) => Validation = validation;
+        public Validation Validation { get; set; }
+
+        internal void ProcessValidationLinkbaseRef()
+        { 
+            var xsi = (XNamespace)"http://sbr-xbrl.org/2008/standard-validation-rules";
+            var gen = (XNamespace)"http://xbrl.org/2008/generic";
+            var document = XDocumentFactory.GetXDocument(this.Uri, true);
+            foreach (XAttribute attribute in document.Root.Attributes())
+            {
+                if (attribute.Name.NamespaceName == "http://www.w3.org/2000/xmlns/")
+                {
+                    this.Validation.ValidationNamespaces.Add(attribute.Name.LocalName, attribute.Value);
+                }
+            }
+            
+
+            var nameSpace = Namespaces.Linkbase;
+            foreach (RoleRef roleRef in document.Descendants(nameSpace + "roleRef").Select(el => RoleRef.Parse(el, this.Uri)).ToList())
+            { 
+                string roleRefDescription = LoadDescription(roleRef);
+                this.Validation.Description = roleRefDescription ?? this.Validation.Description;
+            }
+            List<Arc> ValidationRuleNodeArcs = GetArcs<Arc, ValidationRule>(document, gen + "link", gen + "arc", xsi + "rule");
+            List<Arc> RootValidationRules = FindRootLabels(ValidationRuleNodeArcs);
+
+            for (int i = 0; i < RootValidationRules.Count; i++)
+            {
+                var currentParentElement = RootValidationRules[i];
+                foreach (var definitionArc in ValidationRuleNodeArcs.Where(ca => ca.To == currentParentElement.From))
+                {
+                    RootValidationRules.Add(definitionArc);
+                }
+            }
+            this.Validation.AddRange(RootValidationRules);
+        }
+
+        protected static List<Arc> FindRootLabels(List<Arc> calculationArcNodes)
+        {
+            // an arc is a root if no other arc points to its source
+            List<string> toHrefs = calculationArcNodes.Select(pa => pa.To).Distinct().ToList();
+            return calculationArcNodes.Where(pa => !toHrefs.Contains(pa.From)).OrderBy(pa => pa.Order).Distinct().ToList();
+        }
+    }
+}

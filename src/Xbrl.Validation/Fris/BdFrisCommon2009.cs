@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DraneTia.Xbrl.Data.Instances;
+using DraneTia.Xbrl.Data.Xml;
+using DraneTia.Xbrl.HtmlGeneration;
+using DraneTia.Xbrl.Properties;
+
+namespace DraneTia.Xbrl.Data.Validation.Fris
+{
+    internal abstract class BdFrisCommon2009
+    {
+        protected static void ValidateContextIdentifiers(InstanceDocument document, List<string> result)
+        {
+            foreach (var ctx in document.Contexts)
+            {
+                if (ctx.IdentifierScheme != "www.belastingdienst.nl/omzetbelastingnummer")
+                {
+                    result.Add(Resources.FrisValidateContextIdentifiersError);
+                    break;
+                }
+            }
+        }
+        protected static void ValidateUnitsAreInEuros(InstanceDocument document, List<string> result)
+        {
+            if (document.Units.Any(unit => unit is SingleUnit su && su.Measure.StartsWith("iso4217:", StringComparison.Ordinal) && !su.Measure.StartsWith("iso4217:EUR", StringComparison.Ordinal)))
+            {
+                result.Add(Resources.FrisValidateUnitsAreInEurosError);
+            }
+        }
+
+        protected static void ValidateDecimalsAreInfinite(InstanceDocument document, List<string> result)
+        {
+            foreach (var nvl in document.AllValues.Select(val => new {val, nv = val as InstanceValueItem}).Where(a => a.nv != null).Select(a => a.nv))
+            {
+                if (nvl.Decimals != null && !nvl.Decimals.Equals("INF"))
+                {
+                    result.Add(Resources.FrisValidateDecimalsAreInfiniteError);
+                    break;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System.Collections.ObjectModel;
+using System.Xml.Linq;
+using DraneTia.Xbrl.Data.Xml;
+
+namespace DraneTia.Xbrl.Data.Instances
+{
+	public sealed class DivideMeasureUnit : Unit
+	{
+		public ReadOnlyCollection<string> UnitNumerator { get; internal set; }
+		public ReadOnlyCollection<string> UnitDenominator { get; internal set; }
+
+		internal override XElement CreateElement(XElement root)
+		{
+			var result = new XElement(Namespaces.Xbrli + "unit");
+			result.Add(new XAttribute("id", Id));
+
+			var divide = new XElement("divide");
+			result.Add(divide);
+
+			if (UnitNumerator.Count > 0)
+			{
+				var unitNumerator = new XElement("unitNumerator");
+				divide.Add(unitNumerator);
+				foreach (var item in UnitNumerator)
+				{
+					var element = new XElement(Namespaces.Xbrli + "measure", item);
+					unitNumerator.Add(element);
+				}
+			}
+
+			if (UnitDenominator.Count > 0)
+			{
+				var numerator = new XElement("unitDenominator");
+				divide.Add(numerator);
+				foreach (var item in UnitDenominator)
+				{
+					var element = new XElement(Namespaces.Xbrli + "measure", item);
+					numerator.Add(element);
+				}
+			}
+			return result;
+		}
+	}
+}
