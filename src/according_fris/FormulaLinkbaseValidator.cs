@@ -1,5 +1,4 @@
 using DraneTia.Xbrl.Data.Instances;
-using DraneTia.Xbrl.Data.Validation.FormulaFunctions;
 using DraneTia.Xbrl.Data.Validation.XsltFunctions;
 using DraneTia.Xbrl.Data.Xml;
 using System;

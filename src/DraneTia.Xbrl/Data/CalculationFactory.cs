@@ -86,7 +86,7 @@ namespace DraneTia.Xbrl.Data
         {
             foreach (var calculationElement in calculationElements)
             {
-                foreach (var childCalculationElement in calculationElement.Children)
+                foreach (CalculationElement childCalculationElement in calculationElement.Children)
                 {
                     var weight = childCalculationElement.Weight;
 

@@ -18,6 +18,11 @@ internal class DefinitionElement : IElement
     internal DefinitionElement(Definition definition, Arc arc, DefinitionElement parent)
         : this(definition, arc.ToElement)
     {
+        Order = arc.Order;
+        DefinitionArc = arc;
+        Parent = parent;
+        ArcRole = arc.ArcRole;
+        Use = arc.Use;
     }
 
     public Definition Definition { get; set; }

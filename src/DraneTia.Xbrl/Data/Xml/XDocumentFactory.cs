@@ -231,7 +231,7 @@ namespace DraneTia.Xbrl.Data.Xml
                             if (_folders.TryGetValue(key, out string value))
                             {
                                 string filename = value + part;
-                                filename = filename.Replace('/', '\\');
+                                filename = filename.Replace('/', Path.DirectorySeparatorChar);
 
                                 if (File.Exists(filename))
                                 {

@@ -1,13 +1,12 @@
 using DraneTia.Xbrl.Data.Xlink;
 using DraneTia.Xbrl.Properties;
-using DraneTia.Xbrl.Taxonomy;
 using System.Globalization;
 
 namespace DraneTia.Xbrl.Data.Xbrl;
 
-internal class HypercubeFactory(Taxonomy.Taxonomy taxonomy, Hypercube hypercube, Definition definition)
+internal class HypercubeFactory(Taxonomy taxonomy, Hypercube hypercube, Definition definition)
 {
-    private readonly Taxonomy.Taxonomy _taxonomy = taxonomy;
+    private readonly Taxonomy _taxonomy = taxonomy;
     private readonly Hypercube _hypercube = hypercube;
     private readonly Definition _definition = definition;
 

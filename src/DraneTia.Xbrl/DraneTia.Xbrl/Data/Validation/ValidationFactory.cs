@@ -11,8 +11,8 @@ namespace DraneTia.Xbrl.Data
 {
     internal class ValidationFactory : LinkbaseFactory
     {
-        public ValidationFactory(Validation validation, Uri uri, string role):base(validation, uri, "link", role) => Validation = validation;
-        public Validation Validation { get; set; }
+        public ValidationFactory(Xbrl.Validation validation, Uri uri, string role):base(validation, uri, "link", role) => Validation = validation;
+        public Xbrl.Validation Validation { get; set; }
 
         internal void ProcessValidationLinkbaseRef()
         { 
