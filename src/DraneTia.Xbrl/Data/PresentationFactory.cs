@@ -45,7 +45,7 @@ namespace DraneTia.Xbrl.Data {
 			var doc = XDocumentFactory.GetXDocument(Uri, true);
 
 			XNamespace linkNameSpace = Namespaces.Linkbase;
-			var roleRefs = doc.Descendants(linkNameSpace + "roleRef").Select(ParseRoleRef).ToList();
+			var roleRefs = doc.Descendants(linkNameSpace + "roleRef").Select(ParseRoleRef).Where(rr => rr.RoleURI == Role).ToList();
 			foreach (var roleRef in roleRefs) {
 				Presentation.Description = LoadDescription(roleRef) ?? Presentation.Description;
 				Presentation.RoleURI = roleRef.RoleURI ?? Presentation.RoleURI;
