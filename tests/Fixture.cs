@@ -1,5 +1,6 @@
 using System.Xml.Linq;
 using DraneTia.Xbrl.Data;
+using DraneTia.Xbrl.Data.Instances;
 using DraneTia.Xbrl.Data.Xbrl;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -24,6 +25,36 @@ internal static class Fixture
         Assert.True(MappingsLoaded);
         return new TaxonomyFactory().Load(url);
     }
+
+    public const string Iso4217 = "http://www.xbrl.org/2003/iso4217";
+
+    public static readonly DateTime YearStart = new(2024, 1, 1);
+
+    public static readonly DateTime YearEnd = new(2024, 12, 31);
+
+    /// <summary>
+    /// An instance of the fixture taxonomy with a balance at the year's end and general information over the year.
+    /// </summary>
+    public static InstanceDocument CreateInstance(Taxonomy taxonomy, string scheme = "http://www.kvk.nl/kvk-id", string identifier = "12345678")
+    {
+        var document = taxonomy.GenerateInstanceDocument();
+        var instant = document.CreateInstantContext(scheme, identifier, YearEnd);
+        var year = document.CreateDurationContext(scheme, identifier, YearStart, YearEnd);
+        var euro = document.CreateSingleUnit(Iso4217, "EUR");
+        document.AddUnitValue(Namespace, "Assets", instant, euro, 1000m);
+        document.AddUnitValue(Namespace, "Liabilities", instant, euro, 400m);
+        document.AddUnitValue(Namespace, "NetAssets", instant, euro, 600m);
+        document.AddStringValue(Namespace, "CompanyName", year, "Voorbeeld BV");
+        document.AddStringValue(Namespace, "LegalForm", year, "BV");
+        document.AddBooleanValue(Namespace, "IsAudited", year, true);
+        var director = document.CreateTuple(Namespace, "Director");
+        director.AddStringValue(Namespace, "DirectorName", year, "Jansen");
+        document.AddTupleValue(director);
+        return document;
+    }
+
+    public static object ValueOf(ValueContainer container, string name, int index = 0) =>
+        container.AllValues.OfType<InstanceValueItem>().Where(v => v.Element.Name == name).ElementAt(index).Value;
 
     public static string TempFile(string extension) =>
         Path.Combine(Path.GetTempPath(), $"dranetia-{Guid.NewGuid():N}.{extension}");

@@ -14,12 +14,12 @@ namespace DraneTia.Xbrl.Data.Instances
 			var result = new XElement(Namespaces.Xbrli + "unit");
 			result.Add(new XAttribute("id", Id));
 
-			var divide = new XElement("divide");
+			var divide = new XElement(Namespaces.Xbrli + "divide");
 			result.Add(divide);
 
 			if (UnitNumerator.Count > 0)
 			{
-				var unitNumerator = new XElement("unitNumerator");
+				var unitNumerator = new XElement(Namespaces.Xbrli + "unitNumerator");
 				divide.Add(unitNumerator);
 				foreach (var item in UnitNumerator)
 				{
@@ -30,7 +30,7 @@ namespace DraneTia.Xbrl.Data.Instances
 
 			if (UnitDenominator.Count > 0)
 			{
-				var numerator = new XElement("unitDenominator");
+				var numerator = new XElement(Namespaces.Xbrli + "unitDenominator");
 				divide.Add(numerator);
 				foreach (var item in UnitDenominator)
 				{
