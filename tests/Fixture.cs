@@ -53,6 +53,28 @@ internal static class Fixture
         return document;
     }
 
+    /// <summary>
+    /// A valid instance with contexts at the end of 2023 and 2024 and the year 2024 between them.
+    /// </summary>
+    public static InstanceDocument CreateTwoYearInstance(Taxonomy taxonomy, decimal liabilities)
+    {
+        var document = taxonomy.GenerateInstanceDocument();
+        var current = document.CreateInstantContext("http://www.kvk.nl/kvk-id", "12345678", YearEnd);
+        var previous = document.CreateInstantContext("http://www.kvk.nl/kvk-id", "12345678", YearStart.AddDays(-1));
+        var year = document.CreateDurationContext("http://www.kvk.nl/kvk-id", "12345678", YearStart, YearEnd);
+        var euro = document.CreateSingleUnit(Iso4217, "EUR");
+        document.AddUnitValue(Namespace, "Assets", current, euro, 1000m);
+        document.AddUnitValue(Namespace, "Liabilities", current, euro, liabilities);
+        document.AddUnitValue(Namespace, "NetAssets", current, euro, 600m);
+        document.AddUnitValue(Namespace, "Assets", previous, euro, 900m);
+        document.AddUnitValue(Namespace, "NetAssets", previous, euro, 500m);
+        document.AddUnitValue(Namespace, "Liabilities", previous, euro, 400m);
+        document.AddStringValue(Namespace, "CompanyName", year, "Voorbeeld BV");
+        document.AddStringValue(Namespace, "LegalForm", year, "BV");
+        document.AddDateTimeValue(Namespace, "StartDateForFinancialPeriod", year, YearStart);
+        return document;
+    }
+
     public static object ValueOf(ValueContainer container, string name, int index = 0) =>
         container.AllValues.OfType<InstanceValueItem>().Where(v => v.Element.Name == name).ElementAt(index).Value;
 

@@ -203,9 +203,9 @@ public class ValidationTests
     public void ValidationLinkbaseReportsTheBrokenRulesWithTheirContextsAndElements()
     {
         _taxonomy.AddValidationLinkbase(Path.Combine(Fixture.TestData, "validation", "validation-rules.xml"));
-        Assert.Empty(CreateTwoYearInstance(400m).ValidatePartial(ValidationOptions.ValidationLinkbase));
+        Assert.Empty(Fixture.CreateTwoYearInstance(_taxonomy, 400m).ValidatePartial(ValidationOptions.ValidationLinkbase));
 
-        var document = CreateTwoYearInstance(4000m);
+        var document = Fixture.CreateTwoYearInstance(_taxonomy, 4000m);
         var current = document.Contexts.Single(c => c is InstantContext { Instant.Year: 2024 });
         Assert.Equal(
             [$"De activa moeten de schulden dekken.\n\tcontext = {current.WriteErrorDescription(document)}\n\tElementen: fx:Assets, fx:Liabilities, "],
@@ -221,7 +221,7 @@ public class ValidationTests
     [Fact]
     public void ValidationLinkbaseWithAnUnknownGroupingRoleOrFunctionIsAnError()
     {
-        var document = CreateTwoYearInstance(400m);
+        var document = Fixture.CreateTwoYearInstance(_taxonomy, 400m);
 
         _taxonomy.AddValidationLinkbase(WriteRule("http://www.sbr-xbrl.org/validation/contextgrouping/yearly", "true()"));
         Assert.Throws<ArgumentException>(() => document.ValidatePartial(ValidationOptions.ValidationLinkbase));
@@ -263,24 +263,6 @@ public class ValidationTests
         Assert.Single(calculations);
         Assert.Equal(schema.Concat(calculations), document.ValidatePartial(ValidationOptions.Schema | ValidationOptions.Calculations));
         Assert.Equal(schema.Concat(calculations), document.Validate());
-    }
-
-    // Contexts at the end of 2023 and 2024 and the year 2024 between them.
-    private InstanceDocument CreateTwoYearInstance(decimal liabilities)
-    {
-        var document = _taxonomy.GenerateInstanceDocument();
-        var current = document.CreateInstantContext(Kvk, "12345678", Fixture.YearEnd);
-        var previous = document.CreateInstantContext(Kvk, "12345678", Fixture.YearStart.AddDays(-1));
-        var year = document.CreateDurationContext(Kvk, "12345678", Fixture.YearStart, Fixture.YearEnd);
-        var euro = document.CreateSingleUnit(Fixture.Iso4217, "EUR");
-        document.AddUnitValue(Fixture.Namespace, "Assets", current, euro, 1000m);
-        document.AddUnitValue(Fixture.Namespace, "Liabilities", current, euro, liabilities);
-        document.AddUnitValue(Fixture.Namespace, "NetAssets", current, euro, 600m);
-        document.AddUnitValue(Fixture.Namespace, "Assets", previous, euro, 900m);
-        document.AddUnitValue(Fixture.Namespace, "NetAssets", previous, euro, 500m);
-        document.AddStringValue(Fixture.Namespace, "CompanyName", year, "Voorbeeld BV");
-        document.AddDateTimeValue(Fixture.Namespace, "StartDateForFinancialPeriod", year, Fixture.YearStart);
-        return document;
     }
 
     private static string WriteRule(string contextGroupingRole, string expression)
