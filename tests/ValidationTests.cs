@@ -187,12 +187,7 @@ public class ValidationTests
         var document = Fixture.CreateInstance(_taxonomy);
         Assert.Empty(document.ValidatePartial(ValidationOptions.Calculations));
 
-        document = _taxonomy.GenerateInstanceDocument();
-        var instant = document.CreateInstantContext(Kvk, "12345678", Fixture.YearEnd);
-        var euro = document.CreateSingleUnit(Fixture.Iso4217, "EUR");
-        document.AddUnitValue(Fixture.Namespace, "NetAssets", instant, euro, 700m);
-        document.AddUnitValue(Fixture.Namespace, "Assets", instant, euro, 1000m);
-        document.AddUnitValue(Fixture.Namespace, "Liabilities", instant, euro, 400m);
+        document = CreateBalance(netAssets: 700m);
 
         Assert.Equal(
             ["De berekening klopt niet: het totaal is niet gelijk aan de gewogen som van zijn onderdelen."],
@@ -238,12 +233,7 @@ public class ValidationTests
         var document = Fixture.CreateInstance(_taxonomy);
         Assert.Empty(document.ValidatePartial(ValidationOptions.FormulaLinkbase));
 
-        document = _taxonomy.GenerateInstanceDocument();
-        var instant = document.CreateInstantContext(Kvk, "12345678", Fixture.YearEnd);
-        var euro = document.CreateSingleUnit(Fixture.Iso4217, "EUR");
-        document.AddUnitValue(Fixture.Namespace, "NetAssets", instant, euro, 700m);
-        document.AddUnitValue(Fixture.Namespace, "Assets", instant, euro, 1000m);
-        document.AddUnitValue(Fixture.Namespace, "Liabilities", instant, euro, 400m);
+        document = CreateBalance(netAssets: 700m);
 
         Assert.Equal(["Oops"], document.ValidatePartial(ValidationOptions.FormulaLinkbase));
     }
@@ -263,6 +253,17 @@ public class ValidationTests
         Assert.Single(calculations);
         Assert.Equal(schema.Concat(calculations), document.ValidatePartial(ValidationOptions.Schema | ValidationOptions.Calculations));
         Assert.Equal(schema.Concat(calculations), document.Validate());
+    }
+
+    private InstanceDocument CreateBalance(decimal netAssets)
+    {
+        var document = _taxonomy.GenerateInstanceDocument();
+        var instant = document.CreateInstantContext(Kvk, "12345678", Fixture.YearEnd);
+        var euro = document.CreateSingleUnit(Fixture.Iso4217, "EUR");
+        document.AddUnitValue(Fixture.Namespace, "NetAssets", instant, euro, netAssets);
+        document.AddUnitValue(Fixture.Namespace, "Assets", instant, euro, 1000m);
+        document.AddUnitValue(Fixture.Namespace, "Liabilities", instant, euro, 400m);
+        return document;
     }
 
     private static string WriteRule(string contextGroupingRole, string expression)

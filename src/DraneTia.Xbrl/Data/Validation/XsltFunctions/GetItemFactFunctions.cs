@@ -30,13 +30,8 @@ internal class GetItemFactForContextOrZeroFunction : XsltContextFunction
 /// <summary>
 /// getItemFactsForContextOrZero(facts, 'role'): the facts in the context of that role, a single 0 where there is none.
 /// </summary>
-internal class GetItemFactsForContextOrZeroFunction : XsltContextFunction
+internal class GetItemFactsForContextOrZeroFunction : GetItemFactForContextOrZeroFunction
 {
-    public override object Invoke(XsltContext xsltContext, object[] args, XPathNavigator docContext)
-    {
-        var myContext = (XbrlXsltContext)xsltContext;
-        return GetContextItems(myContext, (XPathNodeIterator)args[0], ArgToString(myContext, args[1]), true);
-    }
 }
 
 /// <summary>
