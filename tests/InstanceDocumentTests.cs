@@ -28,7 +28,8 @@ public class InstanceDocumentTests
         perShare.UnitNumerator = new List<string> { "iso4217:EUR" }.AsReadOnly();
         perShare.UnitDenominator = new List<string> { "xbrli:shares" }.AsReadOnly();
         document.AddValue(Fixture.Namespace, "SharesIssued", forever, shares, 100m);
-        document.AddValue(Fixture.Namespace, "InterestRate", period, perShare, 3, 1.5m);
+        document.AddValue(_taxonomy.RootElements.Single(e => e.Name == "InterestRate"), period, perShare, null, "4", 1.5m);
+        document.AddUnitWithDecimalsValue(Fixture.Namespace, "Liabilities", forever, document.Units[0], "2", "400.50");
         document.AddDateTimeValue(Fixture.Namespace, "StartDateForFinancialPeriod", period, Fixture.YearStart);
         document.AddValue(Fixture.Namespace, "Debts", forever, document.CreateMultiMeasureUnit(["iso4217:EUR", "xbrli:pure"]), null).IsNill = true;
         var footnote = document.CreateFootnote();
@@ -55,12 +56,18 @@ public class InstanceDocumentTests
         Assert.Equal(100L, Value("SharesIssued"));
         Assert.Equal(Fixture.YearStart, Value("StartDateForFinancialPeriod"));
         Assert.Equal(true, Value("IsAudited"));
-        Assert.Equal("Jansen", Value("DirectorName"));
+        var interestRate = loaded.Values.OfType<InstanceValueItem>().Single(v => v.Element.Name == "InterestRate");
+        Assert.Equal((1.5m, "4", null), (interestRate.Value, interestRate.Precision, interestRate.Decimals));
+        var liabilities = loaded.Values.OfType<InstanceValueItem>().Single(v => v.Element.Name == "Liabilities" && v.Context == loaded.Contexts[2]);
+        Assert.Equal((400.50m, "2"), (liabilities.Value, liabilities.Decimals));
         Assert.Null(Value("Debts"));
         Assert.True(loaded.AllValues.Single(v => v.Element.Name == "Debts").IsNill);
-        Assert.Equal("DirectorName", Assert.Single(loaded.Values.Single(v => v.Element.Name == "Director").Element.InstanceChildren, c => c.Name == "DirectorName").Name);
-        Assert.Equal("Toelichting", Assert.Single(loaded.Footnotes).Content);
-        Assert.Equal("#" + loaded.Values.First().Id, XDocument.Load(path).Descendants(XName.Get("loc", "http://www.xbrl.org/2003/linkbase")).Single().Attribute(XName.Get("href", "http://www.w3.org/1999/xlink")).Value);
+        var director = loaded.Values.OfType<TupleValueItem>().Single();
+        Assert.Equal(["DirectorName"], director.Value.Values.Select(v => v.Element.Name));
+        Assert.Equal("Jansen", Fixture.ValueOf(director.Value, "DirectorName"));
+        var assets = loaded.Values.OfType<InstanceValueItem>().Single(v => v.Element.Name == "Assets");
+        Assert.Equal("Toelichting", Assert.Single(assets.Footnotes).Content);
+        Assert.Same(assets.Footnotes[0], Assert.Single(loaded.Footnotes));
     }
 
     [Fact]
