@@ -10,7 +10,7 @@ var (mappingsFile, taxonomyUrl, conceptNamespace) = (args[0], args[1], args[2]);
 var mappings = XDocument.Load(mappingsFile);
 foreach (var to in mappings.Descendants("to"))
 {
-    to.Value = Path.GetFullPath(to.Value, Path.GetDirectoryName(Path.GetFullPath(mappingsFile))) + Path.DirectorySeparatorChar;
+    to.Value = Path.GetFullPath(to.Value, Path.GetDirectoryName(Path.GetFullPath(mappingsFile)));
 }
 
 var absoluteMappings = Path.Combine(Path.GetTempPath(), "Xbrl_Mappings.example.xml");
