@@ -39,14 +39,14 @@ internal class TaxonomyTransformer
     public XElement Process(string uri)
     {
         var document = new InstanceDocumentFactory().Load(uri);
-        var facts = document.AllValues.OfType<InstanceValueItem>().ToList();
+        var factsByName = document.AllValues.OfType<InstanceValueItem>().ToLookup(f => f.Element.XName);
         var root = new XElement(XmlNamespaces.Xbrli + "xbrl");
 
         foreach (var presentation in _taxonomy.Presentations)
         {
             foreach (var element in Flatten(presentation.RootElements))
             {
-                foreach (var fact in facts.Where(f => f.Element.XName == element.XName))
+                foreach (var fact in factsByName[element.XName])
                 {
                     var ledger = new XElement(
                         element.XName,
