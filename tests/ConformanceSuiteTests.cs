@@ -16,6 +16,7 @@ public class ConformanceSuiteTests
     {
         Assert.True(new XsdTestCase("fixture.xsd", Taxonomy).Execute());
         Assert.False(new XsdTestCase("not-compiling.xsd", Errors).Execute());
+        Assert.False(new XsdTestCase("undeclared-type.xsd", Errors).Execute());
         Assert.Throws<ArgumentNullException>(() => new XsdTestCase(string.Empty, Taxonomy));
         Assert.Throws<ArgumentOutOfRangeException>(() => new XsdTestCase("fixture.xsd", "folder\0"));
     }

@@ -27,6 +27,7 @@ public class InstanceDocumentTests
         var perShare = document.CreateDivideMeasureUnit();
         perShare.UnitNumerator = new List<string> { "iso4217:EUR" }.AsReadOnly();
         perShare.UnitDenominator = new List<string> { "xbrli:shares" }.AsReadOnly();
+        Assert.All(typeof(DivideMeasureUnit).GetProperties(), p => Assert.True(p.SetMethod!.IsPublic, p.Name));
         document.AddValue(Fixture.Namespace, "SharesIssued", forever, shares, 100m);
         document.AddValue(_taxonomy.RootElements.Single(e => e.Name == "InterestRate"), period, perShare, null, "4", 1.5m);
         document.AddUnitWithDecimalsValue(Fixture.Namespace, "Liabilities", forever, document.Units[0], "2", "400.50");

@@ -45,6 +45,7 @@ public class ValidationTests
         document.AddValue(Fixture.Namespace, "InterestRate", year, 0.05m);
         document.AddUnitValue(Fixture.Namespace, "Assets", year, euro, 1000m);
         document.AddStringValue(Fixture.Namespace, "CompanyName", backwards, "Voorbeeld BV");
+        document.AddBooleanValue(Fixture.Namespace, "IsAudited", instant, true);
         document.AddUnitValue(Fixture.Namespace, "Liabilities", instant, euro, 400m);
         document.AddUnitValue(Fixture.Namespace, "Debts", instant, euro, 300m);
         document.AddUnitValue(Fixture.Namespace, "InterestRate", backwards, cancelling, 1m);
@@ -54,7 +55,8 @@ public class ValidationTests
 
         Assert.Contains("Bedrag 'NetAssets' heeft geen eenheid.", errors);
         Assert.Contains("Element 'InterestRate' moet precision of decimals hebben.", errors);
-        Assert.Contains(errors, e => e.StartsWith($"Element '{{{Fixture.Namespace}}}Assets' vereist een context met een tijdstip", StringComparison.Ordinal));
+        Assert.Contains($"Element '{{{Fixture.Namespace}}}Assets' vereist een context met een tijdstip.", errors);
+        Assert.Contains($"Element '{{{Fixture.Namespace}}}IsAudited' vereist een context met een periode of eeuwig.", errors);
         Assert.Contains($"De begindatum {Fixture.YearEnd} ligt na de einddatum {Fixture.YearStart}.", errors);
         Assert.Contains("De waarden van essence-alias 'Liabilities' en 'Debts' zijn niet gelijk.", errors);
         Assert.Contains("Een maat van een deling komt zowel in de teller als in de noemer voor.", errors);
@@ -130,13 +132,14 @@ public class ValidationTests
 
         document = Fixture.CreateInstance(taxonomy);
         var midMonth = document.CreatePeriodContext(Kvk, "12345678", new DateTime(2024, 1, 15), new DateTime(2024, 2, 14));
-        document.AddValue(Fixture.Namespace, "InterestRate", midMonth, document.Units[0], 2, 1.5m);
+        document.AddValue(Fixture.Namespace, "InterestRate", midMonth, document.CreateSingleUnit(Fixture.Iso4217, "USD"), 2, 1.5m);
 
         Assert.Equal(
             ["Het document mag maar een context bevatten.",
              "De begindatum van een periode moet op de eerste dag van een maand vallen.",
              "De einddatum van een periode moet op de laatste dag van een maand vallen.",
              "Het identifier scheme van elke context moet 'www.belastingdienst.nl/omzetbelastingnummer' zijn.",
+             "Bedragen moeten in euro's worden opgegeven.",
              "Bedragen moeten met decimals 'INF' worden opgegeven."],
             document.ValidatePartial(ValidationOptions.Fris));
     }
@@ -208,6 +211,8 @@ public class ValidationTests
 
         _taxonomy.DisplayValidationLinkbaseName = true;
         Assert.Equal(["AssetsCoverLiabilities"], document.ValidatePartial(ValidationOptions.ValidationLinkbase));
+        // date() of an absent fact is NaN, as the other functions give for no value: the rule is false.
+        Assert.Contains("CompanyNameAndStartDate", Fixture.CreateInstance(_taxonomy).ValidatePartial(ValidationOptions.ValidationLinkbase));
 
         _taxonomy.ClearValidationLinkbases();
         Assert.Empty(document.ValidatePartial(ValidationOptions.ValidationLinkbase));

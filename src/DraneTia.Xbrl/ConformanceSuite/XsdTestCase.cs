@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using System.Xml.Schema;
 using DraneTia.Shared.Logging;
 using DraneTia.Xbrl.Data;
 using DraneTia.Xbrl.Data.Xml;
@@ -47,11 +49,11 @@ public class XsdTestCase
 			{
 				new Uri(text)
 			};
-			schemaFactory.GetXmlSchemaSet(xsdFiles, null);
+			XmlSchemaSet xmlSchemaSet = schemaFactory.GetXmlSchemaSet(xsdFiles, null);
 			TaxonomyFactory taxonomyFactory = new TaxonomyFactory();
 			taxonomyFactory.AddSchema(text);
 			taxonomyFactory.Process();
-			return taxonomyFactory.Taxonomy != null;
+			return taxonomyFactory.Taxonomy != null && xmlSchemaSet.Schemas().Cast<XmlSchema>().Any(schema => schema.SourceUri == xsdFiles[0].ToString());
 		}
 		catch (Exception ex)
 		{

@@ -12,6 +12,6 @@ internal class DateFunction : XsltContextFunction
     public override object Invoke(XsltContext xsltContext, object[] args, XPathNavigator docContext)
     {
         var value = ArgToString((XbrlXsltContext)xsltContext, args[0]);
-        return DateTime.Parse(value, CultureInfo.InvariantCulture).ToOADate();
+        return value.Length == 0 ? double.NaN : DateTime.Parse(value, CultureInfo.InvariantCulture).ToOADate();
     }
 }

@@ -82,7 +82,10 @@ internal abstract class XsltContextFunction : IXsltContextFunction
                 }
 
                 result = item.ValueAsDouble;
-                myContext.ElementsUsed!.Add(item.Name);
+                if (item is not EmptyXPathNavigator)
+                {
+                    myContext.ElementsUsed!.Add(item.Name);
+                }
             }
         }
 

@@ -6,8 +6,8 @@ namespace DraneTia.Xbrl.Data.Instances
 {
 	public sealed class DivideMeasureUnit : Unit
 	{
-		public ReadOnlyCollection<string> UnitNumerator { get; internal set; }
-		public ReadOnlyCollection<string> UnitDenominator { get; internal set; }
+		public ReadOnlyCollection<string> UnitNumerator { get; set; }
+		public ReadOnlyCollection<string> UnitDenominator { get; set; }
 
 		internal override XElement CreateElement(XElement root)
 		{
