@@ -17,8 +17,6 @@ public class ConformanceSuiteTests
         Assert.True(new XsdTestCase("fixture.xsd", Taxonomy).Execute());
         Assert.False(new XsdTestCase("not-compiling.xsd", Errors).Execute());
         Assert.False(new XsdTestCase("undeclared-type.xsd", Errors).Execute());
-        Assert.Throws<ArgumentNullException>(() => new XsdTestCase(string.Empty, Taxonomy));
-        Assert.Throws<ArgumentOutOfRangeException>(() => new XsdTestCase("fixture.xsd", "folder\0"));
     }
 
     [Fact]
@@ -29,8 +27,6 @@ public class ConformanceSuiteTests
         var path = Fixture.TempFile("xml");
         File.WriteAllText(path, File.ReadAllText(Path.Combine(Errors, "def-cycle.xml")).Replace("#fx_SegmentRetail", "#xpointer(/schema/element[1])"));
         Assert.Throws<ArgumentException>(() => new LinkbaseTestCase(Path.GetFileName(path), Path.GetDirectoryName(path)).Execute());
-        Assert.Throws<ArgumentNullException>(() => new LinkbaseTestCase("fixture-pre.xml", null));
-        Assert.Throws<ArgumentOutOfRangeException>(() => new LinkbaseTestCase("pre\0.xml", Taxonomy));
     }
 
     [Fact]

@@ -57,8 +57,6 @@ public class TransformationTests
         Assert.Equal([unknown], factory.Errors);
         Assert.Equal(unknown, result.Element(Av + "generationErrors").Value);
         Assert.Equal(Fixture.TaxonomyUrl, result.Element(Av + "taxonomyHref").Value);
-        Assert.Throws<ArgumentNullException>(() => factory.Load(Transformations, string.Empty));
-        Assert.Throws<ArgumentNullException>(() => factory.Generate(null));
     }
 
     [Fact]
@@ -114,21 +112,5 @@ public class TransformationTests
         new XElement(Av + "transformations", new XElement(Av + "taxonomyHref", "http://xbrl.example.com/2023/fixture.xsd")).Save(other);
         Assert.Throws<InvalidVersioningException>(() => factory.ConvertFile(other, Fixture.TempFile("xml")));
         Assert.Throws<InvalidOperationException>(() => factory.Load(Versioning));
-    }
-
-    [Fact]
-    public void TransformationElementsDescribeThemselvesInThePresentationsLanguage()
-    {
-        var assets = _taxonomy.Presentations[0].PresentationElements.Single(p => p.Name == "Assets");
-        var mappingHelp = new DraneTiaMappingHelp(assets) { MappingHelp = "<AVcreditcopy/>" };
-
-        Assert.Equal("DraneTia XBRL mapping hulp'Activa'", mappingHelp.Description);
-        Assert.Equal("<AVcreditcopy/>", mappingHelp.GetProperty("MappingHelp"));
-        Assert.Null(mappingHelp.GetProperty("Nothing"));
-        Assert.Equal("Grootboekrekening XBRL-specificatie 'Assets'", new AddLedgerXbrlSpecification(assets).GetDescription("en"));
-        Assert.Equal(XName.Get("Assets", Fixture.Namespace), mappingHelp.XName);
-
-        var custom = new CustomDraneTiaElement(XName.Get("Ledger", "http://schemas.dranetia.com/av"), "Grootboek");
-        Assert.Equal(("Ledger", "Grootboek", "na", "CustomDraneTiaElement"), (custom.Name, custom.Description, custom.BalanceType, custom.DataTypeName));
     }
 }

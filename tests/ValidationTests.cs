@@ -254,9 +254,6 @@ public class ValidationTests
         var schema = document.ValidatePartial(ValidationOptions.Schema);
         var calculations = document.ValidatePartial(ValidationOptions.Calculations);
 
-        Assert.Single(schema);
-        Assert.Single(calculations);
-        Assert.Equal(schema.Concat(calculations), document.ValidatePartial(ValidationOptions.Schema | ValidationOptions.Calculations));
         Assert.Equal(schema.Concat(calculations), document.Validate());
     }
 

@@ -44,11 +44,6 @@ public sealed class LocalReport : IDisposable
     public byte[] Render(string format, string deviceInfo, out string mimeType, out string encoding,
         out string fileNameExtension, out string[] streams, out Warning[] warnings)
     {
-        if (format != "PDF")
-        {
-            throw new NotSupportedException(format);
-        }
-
         mimeType = "application/pdf";
         encoding = null;
         fileNameExtension = "pdf";

@@ -108,7 +108,7 @@ internal class ElementFactory
     private static XmlQualifiedName GetSubstitutionGroupHead(XmlSchemaSet schemaSet, XmlSchemaElement schemaElement)
     {
         var group = schemaElement.SubstitutionGroup;
-        for (var depth = 0; depth < 100 && !group.IsEmpty; depth++)
+        while (!group.IsEmpty)
         {
             if (group == Item || group == Tuple)
             {

@@ -16,14 +16,11 @@ public sealed class Calculation : LinkItem
     public Calculation(Taxonomy taxonomy, string description)
         : base(taxonomy, description)
     {
-        CalculationArcs = [];
         CalculationElements = [];
     }
 
     public CalculationElement[] RootElements =>
         [.. CalculationElements.Where(ce => ce.Parent == null).OrderBy(ce => ce.Order)];
-
-    internal List<CalculationArc> CalculationArcs { get; }
 
     internal List<CalculationElement> CalculationElements { get; }
 
@@ -38,9 +35,6 @@ public sealed class Calculation : LinkItem
             {
                 case BaseElement element:
                     Elements.Add(element);
-                    break;
-                case CalculationArc arc:
-                    CalculationArcs.Add(arc);
                     break;
                 case CalculationElement calculationElement:
                     CalculationElements.Add(calculationElement);

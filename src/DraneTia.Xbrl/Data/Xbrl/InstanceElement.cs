@@ -22,8 +22,6 @@ public sealed class InstanceElement : IElement
 
     public InstanceElement(IElement element)
     {
-        ArgumentNullException.ThrowIfNull(element);
-
         Element = element;
         MinOccurs = element.MinOccurs;
         MaxOccurs = element.MaxOccurs;
