@@ -23,7 +23,7 @@ namespace DraneTia.Xbrl.Data.Validation.Fris
         }
         protected static void ValidateUnitsAreInEuros(InstanceDocument document, List<string> result)
         {
-            if (document.Units.Any(unit => unit is SingleUnit su && (System.Xml.Linq.XNamespace)su.XmlNamespace == Namespaces.Iso4217 && su.Measure != "EUR"))
+            if (document.Units.Any(unit => unit is SingleUnit su && su.XmlNamespace == Namespaces.Iso4217.NamespaceName && su.Measure != "EUR"))
             {
                 result.Add(Resources.FrisValidateUnitsAreInEurosError);
             }
