@@ -202,6 +202,13 @@ public class ValidationTests
     {
         _taxonomy.AddValidationLinkbase(Path.Combine(Fixture.TestData, "validation", "validation-rules.xml"));
         Assert.Empty(Fixture.CreateTwoYearInstance(_taxonomy, 400m).ValidatePartial(ValidationOptions.ValidationLinkbase));
+        // Segmented contexts share the periods of the plain ones: each period may match several groups.
+        var segmented = Fixture.CreateTwoYearInstance(_taxonomy, 400m);
+        segmented.AddUnitValue(Fixture.Namespace, "Assets", Segmented(segmented, segmented.CreateInstantContext(Kvk, "12345678", Fixture.YearStart.AddDays(-1))), segmented.Units[0], 100m);
+        var retail = Segmented(segmented, segmented.CreateDurationContext(Kvk, "12345678", Fixture.YearStart, Fixture.YearEnd));
+        segmented.AddStringValue(Fixture.Namespace, "CompanyName", retail, "Retail BV");
+        segmented.AddDateTimeValue(Fixture.Namespace, "StartDateForFinancialPeriod", retail, Fixture.YearStart);
+        Assert.Empty(segmented.ValidatePartial(ValidationOptions.ValidationLinkbase));
 
         var document = Fixture.CreateTwoYearInstance(_taxonomy, 4000m);
         var current = document.Contexts.Single(c => c is InstantContext { Instant.Year: 2024 });
@@ -255,6 +262,13 @@ public class ValidationTests
         var calculations = document.ValidatePartial(ValidationOptions.Calculations);
 
         Assert.Equal(schema.Concat(calculations), document.Validate());
+    }
+
+    private static Context Segmented(InstanceDocument document, Context context)
+    {
+        document.AddNamespace("cust", "http://xbrl.example.com/2024/customer");
+        context.AddSegmentsXml("<cust:Segment>Retail</cust:Segment>");
+        return context;
     }
 
     private InstanceDocument CreateBalance(decimal netAssets)

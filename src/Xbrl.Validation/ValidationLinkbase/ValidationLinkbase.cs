@@ -170,13 +170,11 @@ namespace DraneTia.Xbrl.Data.Validation.ValidationLinkbase
             {
                 var el1 = el.Parent.Parent;
                 var instant = (System.DateTime)el;
-                var group = value.SingleOrDefault(grp => grp.StartDate == instant.AddDays(1));
-                if (group != null)
+                foreach (var group in value.Where(grp => grp.StartDate == instant.AddDays(1)))
                 {
                     group.PreviousId = (string)el1.Attribute("id");
                 }
-                group = value.SingleOrDefault(grp => grp.EndDate == instant);
-                if (group != null)
+                foreach (var group in value.Where(grp => grp.EndDate == instant))
                 {
                     group.CurrentId = (string)el1.Attribute("id");
                 }
@@ -199,8 +197,7 @@ namespace DraneTia.Xbrl.Data.Validation.ValidationLinkbase
             {
                 var el1 = el.Parent.Parent;
                 var startDate = (System.DateTime)el;
-                var group = value.SingleOrDefault(grp => grp.InstanceDate.AddDays(1) == startDate);
-                if (group != null)
+                foreach (var group in value.Where(grp => grp.InstanceDate.AddDays(1) == startDate))
                 {
                     group.DurationId = (string)el1.Attribute("id");
                 }
@@ -231,8 +228,7 @@ namespace DraneTia.Xbrl.Data.Validation.ValidationLinkbase
             {
                 var el1 = el.Parent.Parent;
                 var instant = (System.DateTime)el;
-                var group = value.SingleOrDefault(grp => instant >= grp.StartDate && instant <= grp.EndDate);
-                if (group != null)
+                foreach (var group in value.Where(grp => instant >= grp.StartDate && instant <= grp.EndDate))
                 {
                     group.InstantId = (string)el1.Attribute("id");
                 }
