@@ -191,6 +191,8 @@ public class ValidationTests
         Assert.Empty(document.ValidatePartial(ValidationOptions.Calculations));
 
         document = CreateBalance(netAssets: 700m);
+        // A fact in a context that differs only in its segment is no part of the plain context's sum.
+        document.AddUnitValue(Fixture.Namespace, "Liabilities", Segmented(document, document.CreateInstantContext(Kvk, "12345678", Fixture.YearEnd)), document.Units[0], 300m);
 
         Assert.Equal(
             ["De berekening klopt niet: het totaal is niet gelijk aan de gewogen som van zijn onderdelen."],

@@ -67,7 +67,7 @@ namespace DraneTia.Xbrl.Data.Instances
 
 			if (result)
 			{
-				result = Scenarios.Count == context.Scenarios.Count;
+				result = Scenarios.Count == context.Scenarios.Count && Segments.Count == context.Segments.Count;
 			}
 
 			if (result)
@@ -78,6 +78,11 @@ namespace DraneTia.Xbrl.Data.Instances
 					XElement contextScenario = context.Scenarios[i];
 
 					result = result && Normalize(thisScenario).ToString() == Normalize(contextScenario).ToString();
+				}
+
+				for (int i = 0; i < Segments.Count; i++)
+				{
+					result = result && Normalize(Segments[i]).ToString() == Normalize(context.Segments[i]).ToString();
 				}
 			}
 
