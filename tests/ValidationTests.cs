@@ -189,6 +189,12 @@ public class ValidationTests
     {
         var document = Fixture.CreateInstance(_taxonomy);
         Assert.Empty(document.ValidatePartial(ValidationOptions.Calculations));
+        // 9960 at two digits rounds up to 10000, the sum of its one part.
+        document = _taxonomy.GenerateInstanceDocument();
+        var instant = document.CreateInstantContext(Kvk, "12345678", Fixture.YearEnd);
+        document.AddUnitWithDecimalsValue(Fixture.Namespace, "NetAssets", instant, document.CreateSingleUnit(Fixture.Iso4217, "EUR"), "-2", 9960m);
+        document.AddUnitWithDecimalsValue(Fixture.Namespace, "Assets", instant, document.Units[0], "-3", 10000m);
+        Assert.Empty(document.ValidatePartial(ValidationOptions.Calculations));
 
         document = CreateBalance(netAssets: 700m);
         // A fact in a context that differs only in its segment is no part of the plain context's sum.

@@ -184,7 +184,9 @@ internal sealed class InstanceValueItem : ValueItem
             var rounded = Math.Round(decimal.Parse("0." + split[0] + split[1], System.Globalization.CultureInfo.InvariantCulture), precision);
             var resultSplit = rounded.ToString("e27", System.Globalization.CultureInfo.InvariantCulture).Split('.', 'e');
 
-            result = decimal.Parse($"{resultSplit[0]}.{resultSplit[1]}e{split[2]}", NumberStyles.Any,
+            // rounded is 0.d..., one exponent below its own, unless it rounded up to 1
+            var exponent = int.Parse(split[2], System.Globalization.CultureInfo.InvariantCulture) + int.Parse(resultSplit[2], System.Globalization.CultureInfo.InvariantCulture) + 1;
+            result = decimal.Parse($"{resultSplit[0]}.{resultSplit[1]}e{exponent}", NumberStyles.Any,
                 System.Globalization.CultureInfo.InvariantCulture);
             if (value < 0)
             {
