@@ -43,6 +43,7 @@ public class ValidationTests
         cancelling.UnitDenominator = new List<string> { "iso4217:EUR" }.AsReadOnly();
         document.AddValue(Fixture.Namespace, "NetAssets", instant, 600m);
         document.AddValue(Fixture.Namespace, "InterestRate", year, 0.05m);
+        document.AddValue(Fixture.Namespace, "InterestRate", document.CreateDurationContext(Kvk, "12345678", Fixture.YearStart, Fixture.YearStart), null).IsNill = true;
         document.AddUnitValue(Fixture.Namespace, "Assets", year, euro, 1000m);
         document.AddStringValue(Fixture.Namespace, "CompanyName", backwards, "Voorbeeld BV");
         document.AddBooleanValue(Fixture.Namespace, "IsAudited", instant, true);
@@ -54,7 +55,7 @@ public class ValidationTests
         var errors = document.ValidatePartial(ValidationOptions.Xbrl);
 
         Assert.Contains("Bedrag 'NetAssets' heeft geen eenheid.", errors);
-        Assert.Contains("Element 'InterestRate' moet precision of decimals hebben.", errors);
+        Assert.Single(errors, "Element 'InterestRate' moet precision of decimals hebben.");
         Assert.Contains($"Element '{{{Fixture.Namespace}}}Assets' vereist een context met een tijdstip.", errors);
         Assert.Contains($"Element '{{{Fixture.Namespace}}}IsAudited' vereist een context met een periode of eeuwig.", errors);
         Assert.Contains($"De begindatum {Fixture.YearEnd} ligt na de einddatum {Fixture.YearStart}.", errors);

@@ -184,7 +184,7 @@ internal sealed class InstanceValueItem : ValueItem
             var rounded = Math.Round(decimal.Parse("0." + split[0] + split[1], System.Globalization.CultureInfo.InvariantCulture), precision);
             var resultSplit = rounded.ToString("e27", System.Globalization.CultureInfo.InvariantCulture).Split('.', 'e');
 
-            // rounded is 0.d..., one exponent below its own, unless it rounded up to 1
+            // rounded is 0.d... (exponent -1), or 1 (exponent 0) when it rounded up: shift the value's exponent by that
             var exponent = int.Parse(split[2], System.Globalization.CultureInfo.InvariantCulture) + int.Parse(resultSplit[2], System.Globalization.CultureInfo.InvariantCulture) + 1;
             result = decimal.Parse($"{resultSplit[0]}.{resultSplit[1]}e{exponent}", NumberStyles.Any,
                 System.Globalization.CultureInfo.InvariantCulture);

@@ -386,8 +386,7 @@ internal class XBRLValidator : IXBRLValidator
                                     ii.Element.Name));
                         }
                     }
-
-                    if (ii.Decimals == null && ii.Precision == null)
+                    else if (ii.Decimals == null && ii.Precision == null)
                     {
                         result.Add(
                                 string.Format(
