@@ -105,6 +105,8 @@ public class ValidationTests
         document.AddDateTimeValue(kvk, "EndDateForFinancialPeriod", document.Contexts[1], Fixture.YearEnd);
         document.AddDateTimeValue(kvk, "DateOfAdoptionForIssueOfFinancialStatements", document.Contexts[1], new DateTime(2025, 3, 1));
         Assert.Empty(document.ValidatePartial(ValidationOptions.Fris));
+        document.AddValue(Fixture.Namespace, "InterestRate", document.Contexts[1], null).IsNill = true;
+        Assert.Equal(["Een tuple op het hoogste niveau mag niet nil zijn."], document.ValidatePartial(ValidationOptions.Fris));
 
         var errors = Fixture.CreateInstance(taxonomy, "http://www.kvk.nl/other", "9912345").Validate();
 

@@ -64,9 +64,9 @@ internal static class FrisPwd2004
 
         XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
 
-        if (instanceDoc.Elements()
+        if (instanceDoc.Root.Elements()
             .Select(element => new { element, nilAttr = element.Attribute(xsi + "nil") })
-            .Where(a => a.nilAttr != null && a.nilAttr.Value != "true")
+            .Where(a => a.nilAttr != null && a.nilAttr.Value == "true")
             .Select(a => a.element).Any())
         {
             errors.Add(Resources.FrisWpdTupleMustNotBeNilError);
