@@ -146,8 +146,9 @@ public class TaxonomyTests
     public void FactoryLoadsOneTaxonomyOnly()
     {
         var factory = new TaxonomyFactory();
-        factory.Load(Fixture.TaxonomyUrl);
+        var elements = factory.Load(Fixture.TaxonomyUrl).Elements.Length;
 
+        Assert.Equal((elements, 2), (factory.Load(Fixture.TaxonomyUrl).Elements.Length, factory.Taxonomy.Presentations.Length));
         Assert.Throws<Exception>(() => factory.Load("http://xbrl.example.com/2024/other.xsd"));
     }
 

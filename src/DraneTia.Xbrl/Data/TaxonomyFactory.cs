@@ -81,6 +81,9 @@ public sealed class TaxonomyFactory
         if (_startUri != null && _startUri != uri)
             throw new Exception("Cannot use a TaxonomyFactory to load multiple different taxonomies. Please create a new TaxonomyFactory first.");
 
+        if (_startUri == uri)
+            return Taxonomy;
+
         _startUri = uri;
         AddSchema(uri);
 
