@@ -46,6 +46,10 @@ public class TaxonomyTests
         var netAssets = (PresentationElement)root.Children[0];
         Assert.Equal(["Activa", "Schulden (kort)"], netAssets.Children.Select(c => c.Description));
         Assert.Same(netAssets, ((PresentationElement)netAssets.Children[1]).Parent);
+
+        // Only the tuples above an element name it in the instance: not the abstract element between them.
+        var director = LoadWith(Link + "presentationLinkbaseRef", "../fixture-pre-director.xml").Presentations.Single(p => p.Id == "fx_Director");
+        Assert.Equal($"{{{Fixture.Namespace}}}Director|{{{Fixture.Namespace}}}DirectorName", director.PresentationElements.Single(p => p.Name == "DirectorName").HyrarchicalId);
     }
 
     [Fact]
@@ -152,11 +156,12 @@ public class TaxonomyTests
         Assert.Throws<Exception>(() => factory.Load("http://xbrl.example.com/2024/other.xsd"));
     }
 
-    private static void LoadWith(string role, string linkbase)
+    internal static Taxonomy LoadWith(string role, string linkbase)
     {
         var factory = new TaxonomyFactory();
         factory.AddSchema(Fixture.TaxonomyUrl);
         factory.AddLinkbase(role, "http://xbrl.example.com/2024/errors/", linkbase);
         factory.Process();
+        return factory.Taxonomy;
     }
 }

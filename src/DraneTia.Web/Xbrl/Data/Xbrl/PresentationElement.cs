@@ -292,8 +292,7 @@ public sealed class PresentationElement : IElement
             PresentationElement? llpe = Parent;
             for (; llpe != null; llpe = llpe.Parent)
             {
-                if (string.IsNullOrEmpty(searchId)
-                    || (!llpe.IsAbstract() && llpe.IsTuple()))
+                if (!llpe.IsAbstract() && llpe.IsTuple())
                 {
                     queue.Enqueue(llpe.XName.ToString());
                 }
