@@ -35,6 +35,9 @@ public class TransformationTests
              "CompanyName GeneralInfo Voorbeeld BV ", "LegalForm GeneralInfo BV ", "IsAudited GeneralInfo true ", "DirectorName GeneralInfo Jansen "],
             root.Elements().Select(e => $"{e.Name.LocalName} {e.Attribute("id").Value} {e.Value} {((string)e.Attribute("unitRef"))?[..4]}"));
         Assert.Equal(document.Contexts[0].Id, root.Elements().First().Attribute("contextRef").Value);
+        // A concept in a second presentation still gives one element per fact.
+        var twice = TaxonomyTests.LoadWith("http://www.xbrl.org/2003/role/presentationLinkbaseRef", "../fixture-pre-director.xml");
+        Assert.Single(XElement.Parse(twice.TransformXbrl(path)).Elements(XName.Get("DirectorName", Fixture.Namespace)));
 
         var empty = Fixture.TempFile("xbrl");
         _taxonomy.GenerateInstanceDocument().Save(empty);

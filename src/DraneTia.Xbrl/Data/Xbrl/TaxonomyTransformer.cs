@@ -40,13 +40,14 @@ internal class TaxonomyTransformer
     {
         var document = new InstanceDocumentFactory().Load(uri);
         var factsByName = document.AllValues.OfType<InstanceValueItem>().ToLookup(f => f.Element.XName);
+        var written = new HashSet<InstanceValueItem>();
         var root = new XElement(XmlNamespaces.Xbrli + "xbrl");
 
         foreach (var presentation in _taxonomy.Presentations)
         {
             foreach (var element in Flatten(presentation.RootElements))
             {
-                foreach (var fact in factsByName[element.XName])
+                foreach (var fact in factsByName[element.XName].Where(written.Add))
                 {
                     var ledger = new XElement(
                         element.XName,
