@@ -40,7 +40,7 @@ namespace DraneTia.Xbrl.Data
             for (int i = 0; i < RootValidationRules.Count; i++)
             {
                 var currentParentElement = RootValidationRules[i];
-                foreach (var definitionArc in ValidationRuleNodeArcs.Where(ca => ca.To == currentParentElement.From))
+                foreach (var definitionArc in ValidationRuleNodeArcs.Where(ca => ca.From == currentParentElement.To && !RootValidationRules.Contains(ca)))
                 {
                     RootValidationRules.Add(definitionArc);
                 }
