@@ -284,8 +284,6 @@ public sealed class PresentationElement : IElement
     {
         get
         {
-            string searchId = string.Empty;
-
             Queue<string> queue = new();
             queue.Enqueue(XName.ToString());
 
@@ -299,7 +297,7 @@ public sealed class PresentationElement : IElement
             }
 
 #pragma warning disable CA1851 // Possible multiple enumerations of 'IEnumerable' collection.
-            searchId = string.Join("|", queue.Reverse().ToArray());
+            string searchId = string.Join("|", queue.Reverse().ToArray());
 
 #pragma warning restore CA1851 // Possible multiple enumerations of 'IEnumerable' collection.
             return searchId;
