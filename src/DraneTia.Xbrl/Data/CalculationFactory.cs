@@ -127,7 +127,7 @@ namespace DraneTia.Xbrl.Data
                         throw new InvalidCalculationWeightException(Resources.CalculationWeightMustNotBeZero);
                     }
 
-                    if (childCalculationElement.ArcRole.StartsWith("http://www.xbrl.org/2003/arcrole/", StringComparison.OrdinalIgnoreCase))
+                    if (childCalculationElement.ArcRole.StartsWith(ArcRoles.XbrlArcRole, StringComparison.OrdinalIgnoreCase))
                     {
                         ValidateDataType(childCalculationElement);
                     }

@@ -359,7 +359,7 @@ namespace DraneTia.Xbrl.Data
                 return xml
                        .Descendants(Namespaces.Linkbase + "footnoteArc")
                        .Select(arc => new { arc, arcRole = (string)arc.Attribute(Namespaces.Xlink + "arcrole")})
-                       .Where(a => a.arcRole == "http://www.xbrl.org/2003/arcrole/fact-footnote")
+                       .Where(a => a.arcRole == ArcRoles.FactFootnote)
                        .Select(a => Arc.Parse<Arc>(a.arc))
                        .ToList();
             }

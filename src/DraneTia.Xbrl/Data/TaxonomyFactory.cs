@@ -56,8 +56,8 @@ public sealed class TaxonomyFactory
     public Taxonomy? LoadXbrlOpt(string path)
     {
         XDocument document = XDocument.Load(path);
-        XNamespace avtoNamespace = "http://schemas.dranetia.com/2010/xbrl/transformations";
-        XElement? taxonomyHrefElement = document.Element(avtoNamespace + "transformations").Element(avtoNamespace + "taxonomyHref");
+        XNamespace transformationsNamespace = Namespaces.DraneTiaTransformations;
+        XElement? taxonomyHrefElement = document.Element(transformationsNamespace + "transformations").Element(transformationsNamespace + "taxonomyHref");
         if (taxonomyHrefElement != null)
         {
             return Load((string)taxonomyHrefElement);
@@ -512,7 +512,7 @@ public sealed class TaxonomyFactory
 
         if (presentationLinks.Count > 0)
         {
-            if (item.Role != null && item.Role != "http://www.xbrl.org/2003/role/presentationLinkbaseRef")
+            if (item.Role != null && item.Role != LinkbaseRef.Presentation)
                 throw new InvalidLinkbaseRefException();
 
             if ((possibleRoles.Count > 0) && (!possibleRoles.Contains(link + "presentationArc")))
@@ -556,7 +556,7 @@ public sealed class TaxonomyFactory
 
         if (calculationLinks.Count > 0)
         {
-            if (item.Role != null && item.Role != "http://www.xbrl.org/2003/role/calculationLinkbaseRef")
+            if (item.Role != null && item.Role != LinkbaseRef.Calculation)
                 throw new InvalidLinkbaseRefException();
 
             if ((possibleRoles.Count > 0) && (!possibleRoles.Contains(link + "calculationArc")))
@@ -583,7 +583,7 @@ public sealed class TaxonomyFactory
 
         if (labelLinks.Count > 0)
         {
-            if (item.Role != null && item.Role != "http://www.xbrl.org/2003/role/labelLinkbaseRef")
+            if (item.Role != null && item.Role != LinkbaseRef.Label)
                 throw new InvalidLinkbaseRefException();
 
             if ((possibleRoles.Count > 0) && (!possibleRoles.Contains(link + "labelArc")))
@@ -599,7 +599,7 @@ public sealed class TaxonomyFactory
 
         if (definitionLinks.Count > 0)
         {
-            if (item.Role != null && item.Role != "http://www.xbrl.org/2003/role/definitionLinkbaseRef")
+            if (item.Role != null && item.Role != LinkbaseRef.Definition)
                 throw new InvalidLinkbaseRefException();
 
             if ((possibleRoles.Count > 0) && (!possibleRoles.Contains(link + "definitionArc")))
@@ -624,7 +624,7 @@ public sealed class TaxonomyFactory
 
         if (referenceLinks.Count > 0)
         {
-            if (item.Role != null && item.Role != "http://www.xbrl.org/2003/role/referenceLinkbaseRef")
+            if (item.Role != null && item.Role != LinkbaseRef.Reference)
                 throw new InvalidLinkbaseRefException();
 
             if ((possibleRoles.Count > 0) && (!possibleRoles.Contains(link + "referenceArc")))

@@ -21,7 +21,7 @@ namespace DraneTia.Xbrl.Data
             var document = XDocumentFactory.GetXDocument(this.Uri, true);
             foreach (XAttribute attribute in document.Root.Attributes())
             {
-                if (attribute.Name.NamespaceName == "http://www.w3.org/2000/xmlns/")
+                if (attribute.Name.NamespaceName == XNamespace.Xmlns.NamespaceName)
                 {
                     this.Validation.ValidationNamespaces.Add(attribute.Name.LocalName, attribute.Value);
                 }

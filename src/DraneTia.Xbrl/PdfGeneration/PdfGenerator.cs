@@ -125,10 +125,9 @@ internal class PdfGenerator
 
     private static void AddNewColumn(XElement rdlc)
     {
-        XNamespace ns = @"http://schemas.microsoft.com/sqlserver/reporting/2005/01/reportdefinition";
         var tableColumns = GetTableColumns(rdlc);
 
-        var newColumn = XElement.Parse(tableColumns.Elements(ns + "TableColumn").Last().ToString());
+        var newColumn = XElement.Parse(tableColumns.Elements(_ns + "TableColumn").Last().ToString());
         tableColumns.Add(newColumn);
     }
 

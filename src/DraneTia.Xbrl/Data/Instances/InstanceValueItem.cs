@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
 using DraneTia.Xbrl.Data.Linkbase;
+using DraneTia.Xbrl.Data.Xbrl;
 using DraneTia.Xbrl.Data.Xml;
 
 #endregion
@@ -158,8 +159,7 @@ internal sealed class InstanceValueItem : ValueItem
             footNoteArcNode.Add(new XAttribute(Namespaces.Xlink + "from", footNoteFromId));
             footNoteArcNode.Add(new XAttribute(Namespaces.Xlink + "to", footnote.Label));
             footNoteArcNode.Add(new XAttribute(Namespaces.Xlink + "type", "arc"));
-            footNoteArcNode.Add(new XAttribute(Namespaces.Xlink + "arcrole",
-                "http://www.xbrl.org/2003/arcrole/fact-footnote"));
+            footNoteArcNode.Add(new XAttribute(Namespaces.Xlink + "arcrole", ArcRoles.FactFootnote));
             result.Add(footNoteArcNode);
         }
 

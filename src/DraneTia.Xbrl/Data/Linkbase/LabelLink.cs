@@ -31,7 +31,7 @@ namespace DraneTia.Xbrl.Data.Linkbase
 			XNamespace ns = Namespaces.Linkbase;
 			IEnumerable<XElement> imports = from import in xDoc.Descendants(ns + "linkbaseRef")
 											let role = import.Attribute(Namespaces.Xlink + "role")
-											where (string)role == "http://www.xbrl.org/2003/role/labelLinkbaseRef"
+											where (string)role == LinkbaseRef.Label
 											select import;
 			foreach (XElement linkbaseRef in imports.ToList())
 			{

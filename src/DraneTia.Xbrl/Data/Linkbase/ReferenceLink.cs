@@ -92,7 +92,7 @@ namespace DraneTia.Xbrl.Data.Linkbase
                     elem,
                     role = elem.Attribute(xlink + "role"),
                 })
-                .Where(a => (string)a.role == "http://www.xbrl.org/2003/role/referenceLinkbaseRef")
+                .Where(a => (string)a.role == LinkbaseRef.Reference)
                 .Select(a => a.elem)
                 .ToList();
 

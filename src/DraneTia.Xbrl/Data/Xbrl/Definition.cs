@@ -63,7 +63,7 @@ internal class Definition : LinkItem
         var taxonomy = Taxonomy;
 
         foreach (var arc in DefinitionArcs.Where(
-            arc => arc.ArcRole == "http://www.xbrl.org/2003/arcrole/essence-alias").ToList())
+            arc => arc.ArcRole == ArcRoles.EssenceAlias).ToList())
         {
             var fromHref = Locators[arc.From];
             var toHref = Locators[arc.To];
@@ -112,7 +112,7 @@ internal class Definition : LinkItem
     internal void ValidateRequiresElement(InstanceDocument document, List<string> result)
     {
         foreach (var arc in DefinitionArcs.Where(
-            arc => arc.ArcRole == "http://www.xbrl.org/2003/arcrole/requires-element").ToList())
+            arc => arc.ArcRole == ArcRoles.RequiresElement).ToList())
         {
             var fromHref = Locators[arc.From];
             var toHref = Locators[arc.To];

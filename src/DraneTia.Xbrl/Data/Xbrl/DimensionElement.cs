@@ -10,7 +10,7 @@ public class DimensionElement
     {
         var currentHypercube = hypercubeElement;
 
-        while (currentHypercube != null && currentHypercube.ArcRole != "http://xbrl.org/int/dim/arcrole/hypercube-dimension")
+        while (currentHypercube != null && currentHypercube.ArcRole != ArcRoles.HypercubeDimension)
         {
             currentHypercube = currentHypercube.Parent;
         }

@@ -12,11 +12,11 @@ internal class HypercubeFactory(Taxonomy taxonomy, Hypercube hypercube, Definiti
 
     public void ProcessHypercubeDimensions()
     {
-        string[] roles = ["http://xbrl.org/int/dim/arcrole/hypercube-dimension",
-                          "http://xbrl.org/int/dim/arcrole/dimension-domain",
-                          "http://xbrl.org/int/dim/arcrole/dimension-default",
-                          "http://xbrl.org/int/dim/arcrole/domain-member",
-                          "http://xbrl.org/int/dim/arcrole/all"];
+        string[] roles = [ArcRoles.HypercubeDimension,
+                          ArcRoles.DimensionDomain,
+                          ArcRoles.DimensionDefault,
+                          ArcRoles.DomainMember,
+                          ArcRoles.All];
 
         Hypercube? hc = _taxonomy.HypercubesList.SingleOrDefault(hc => hc.Role == _definition.Role);
 

@@ -53,7 +53,7 @@ namespace DraneTia.Xbrl.Data.Validation.FormulaLinkbase
 
                     foreach (var ns in baseDoc.Root.Attributes())
                     {
-                        if (ns.Name.NamespaceName == "http://www.w3.org/2000/xmlns/")
+                        if (ns.Name.NamespaceName == XNamespace.Xmlns.NamespaceName)
                         {
                             ctx.AddNamespace(ns.Name.LocalName, ns.Value);
                         }
@@ -61,7 +61,7 @@ namespace DraneTia.Xbrl.Data.Validation.FormulaLinkbase
 
                     foreach (var ns in docx.Root.Attributes())
                     {
-                        if (ns.Name.NamespaceName == "http://www.w3.org/2000/xmlns/")
+                        if (ns.Name.NamespaceName == XNamespace.Xmlns.NamespaceName)
                         {
                             ctx.AddNamespace(ns.Name.LocalName, ns.Value);
                         }

@@ -1,4 +1,5 @@
 using DraneTia.Xbrl.Data.Instances;
+using DraneTia.Xbrl.Data.Xml;
 using DraneTia.Xbrl.Properties;
 
 namespace DraneTia.Xbrl.Data.Validation.Fris;
@@ -72,12 +73,12 @@ internal class CbsFrisNt2010 : IFrisValidator
     private static void ValidateUnit(InstanceDocument document, List<string> result)
     {
         // maar een iso4217 unit
-        if (document.Units.Count(unit => unit is SingleUnit d && d.XmlNamespace == "http://www.xbrl.org/2003/iso4217") != 1)
+        if (document.Units.Count(unit => unit is SingleUnit d && d.XmlNamespace == Namespaces.Iso4217.NamespaceName) != 1)
             result.Add(Resources.FrisCBSValidateUnitsError);
 
         // In alle iso4217 eenheden moet de maat EUR, USD of GBP bevatten.
         foreach (SingleUnit unit in document.Units.OfType<SingleUnit>())
-            if (unit.XmlNamespace == "http://www.xbrl.org/2003/iso4217")
+            if (unit.XmlNamespace == Namespaces.Iso4217.NamespaceName)
                 if (unit.Measure != "EUR" && unit.Measure != "USD" && unit.Measure != "GBP")
                     result.Add(Resources.FrisCBSValidateUnitsMeasureError);
     }

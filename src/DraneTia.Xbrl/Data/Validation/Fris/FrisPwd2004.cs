@@ -1,4 +1,5 @@
 using DraneTia.Xbrl.Data.Instances;
+using DraneTia.Xbrl.Data.Xml;
 using DraneTia.Xbrl.Properties;
 using System.Xml.Linq;
 
@@ -62,10 +63,8 @@ internal static class FrisPwd2004
     {
         var instanceDoc = document.GenerateDocument();
 
-        XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
-
         if (instanceDoc.Root.Elements()
-            .Select(element => new { element, nilAttr = element.Attribute(xsi + "nil") })
+            .Select(element => new { element, nilAttr = element.Attribute(Namespaces.Xsi + "nil") })
             .Where(a => a.nilAttr != null && a.nilAttr.Value == "true")
             .Select(a => a.element).Any())
         {

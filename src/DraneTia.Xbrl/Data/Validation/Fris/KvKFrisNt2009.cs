@@ -48,7 +48,7 @@ namespace DraneTia.Xbrl.Data.Validation.Fris
 
         private static void ValidateUnit(InstanceDocument document, List<string> result)
         {
-            if (document.Units.Count(unit => (unit as SingleUnit) != null && ((SingleUnit)unit).XmlNamespace == "http://www.xbrl.org/2003/iso4217") != 1)
+            if (document.Units.Count(unit => unit is SingleUnit singleUnit && singleUnit.XmlNamespace == Namespaces.Iso4217.NamespaceName) != 1)
             {
                 result.Add(Resources.FrisKvkUnitMeasurePrefixError);
             }

@@ -280,7 +280,7 @@ internal class XBRLValidator : IXBRLValidator
         {
             if (unit is SingleUnit singleUnit)
             {
-                if (singleUnit.XmlNamespace == "http://www.xbrl.org/2003/instance")
+                if (singleUnit.XmlNamespace == Xml.Namespaces.Xbrli.NamespaceName)
                 {
                     switch (singleUnit.Measure)
                     {
@@ -297,7 +297,7 @@ internal class XBRLValidator : IXBRLValidator
                             break;
                     }
                 }
-                else if (singleUnit.XmlNamespace == "http://www.xbrl.org/2003/iso4217")
+                else if (singleUnit.XmlNamespace == Xml.Namespaces.Iso4217.NamespaceName)
                 {
                     /* check valid currency codes */
                     if (!ISO4217.Codes.Contains(singleUnit.Measure))
@@ -416,7 +416,7 @@ internal class XBRLValidator : IXBRLValidator
                     else
                     {
                         var unit = (SingleUnit)ii.Unit;
-                        if (unit.XmlNamespace != "http://www.xbrl.org/2003/iso4217")
+                        if (unit.XmlNamespace != Xml.Namespaces.Iso4217.NamespaceName)
                         {
                             result.Add(
                                 string.Format(
@@ -440,7 +440,7 @@ internal class XBRLValidator : IXBRLValidator
                     else
                     {
                         var unit = (SingleUnit)ii.Unit;
-                        if ((XNamespace)unit.XmlNamespace != Xml.Namespaces.Xbrli || unit.Measure != "shares")
+                        if (unit.XmlNamespace != Xml.Namespaces.Xbrli.NamespaceName || unit.Measure != "shares")
                         {
                             result.Add(
                                 string.Format(
