@@ -24,9 +24,9 @@ namespace DraneTia.Xbrl.Data
         {
             var xdoc = XDocumentFactory.GetXDocument(Uri, true);
 
-            var xlink = Namespaces.Linkbase;
+            var link = Namespaces.Linkbase;
 
-            var roleRefs = xdoc.Descendants(xlink + "roleRef").Select(el => RoleRef.Parse(el, Uri)).ToList();
+            var roleRefs = xdoc.Descendants(link + "roleRef").Select(el => RoleRef.Parse(el, Uri)).ToList();
 
             foreach (var roleRef in roleRefs)
             {
@@ -37,11 +37,11 @@ namespace DraneTia.Xbrl.Data
 
             var calculationArcNodes = GetArcs<CalculationArc>(xdoc, "calculation");
 
-            var minimumLeadItemElements = FindRootLabels(calculationArcNodes);
+            var calculationElements = FindRootLabels(calculationArcNodes);
 
-            for(int x=0; x<minimumLeadItemElements.Count; x++)
+            for(int x=0; x<calculationElements.Count; x++)
             {
-                var parentElement = minimumLeadItemElements[x];
+                var parentElement = calculationElements[x];
 
                 foreach (var calculationArc in calculationArcNodes.Where(ca => ca.FromElement == parentElement.Element))
                 {
@@ -49,20 +49,20 @@ namespace DraneTia.Xbrl.Data
 
                     CheckForRecursion(parentElement, calculationArc);
 
-                    minimumLeadItemElements.Add(childCalculationElement);
+                    calculationElements.Add(childCalculationElement);
                 }
             }
 
-            Calculation.AddRange(minimumLeadItemElements);
+            Calculation.AddRange(calculationElements);
 
-            ValidateCalculations(minimumLeadItemElements);
+            ValidateCalculations(calculationElements);
         }
 
         protected List<CalculationElement> FindRootLabels(List<CalculationArc> calculationArcNodes)
         {
             var toHrefs = calculationArcNodes.Select(pa => pa.ToElement.Href.ToString()).Distinct().ToList();
 
-            var minimumLeadItems = calculationArcNodes
+            var rootItems = calculationArcNodes
                 .Where(pa => !toHrefs.Contains(pa.FromElement.Href.ToString()))
                 .OrderBy(pa => pa.Order)
                 .ThenBy(pa => pa.FromElement.Name)
@@ -70,16 +70,16 @@ namespace DraneTia.Xbrl.Data
                 .Distinct()
                 .ToList();
 
-            var minimumLeadItemElements = new List<CalculationElement>();
+            var rootElements = new List<CalculationElement>();
 
-            foreach (var minimumLeadItem in minimumLeadItems)
+            foreach (var rootItem in rootItems)
             {
-                var minimumLeadItemElement = new CalculationElement(Calculation, minimumLeadItem);
+                var rootElement = new CalculationElement(Calculation, rootItem);
 
-                minimumLeadItemElements.Add(minimumLeadItemElement);
+                rootElements.Add(rootElement);
             }
 
-            return minimumLeadItemElements;
+            return rootElements;
         }
 
         private static void ValidateCalculations(List<CalculationElement> calculationElements)

@@ -26,9 +26,9 @@ namespace DraneTia.Xbrl.Data
         {
             var xdoc = XDocumentFactory.GetXDocument(Uri, true);
 
-            var xlink = Namespaces.Linkbase;
+            var link = Namespaces.Linkbase;
 
-            var roleRef = xdoc.Descendants(xlink + "roleRef").Select(el => RoleRef.Parse(el, Uri)).FirstOrDefault(lb => lb.RoleURI == Definition.Role);
+            var roleRef = xdoc.Descendants(link + "roleRef").Select(el => RoleRef.Parse(el, Uri)).FirstOrDefault(lb => lb.RoleURI == Definition.Role);
 
             if (roleRef != null)
             {
@@ -39,11 +39,11 @@ namespace DraneTia.Xbrl.Data
 
             var definitionArcNodes = GetArcs<DefinitionArc>(xdoc, "definition");
 
-            var minimumLeadItemElements = FindRootLabels(definitionArcNodes);
+            var definitionElements = FindRootLabels(definitionArcNodes);
 
-            for(var x=0; x<minimumLeadItemElements.Count; x++)
+            for(var x=0; x<definitionElements.Count; x++)
             {
-                var parentElement = minimumLeadItemElements[x];
+                var parentElement = definitionElements[x];
 
                 foreach (var definitionArc in definitionArcNodes.Where(ca => ca.FromElement == parentElement.Element))
                 {
@@ -51,13 +51,13 @@ namespace DraneTia.Xbrl.Data
 
                     CheckForRecursion(parentElement, definitionArc);
 
-                    minimumLeadItemElements.Add(childElement);
+                    definitionElements.Add(childElement);
                 }
             }
 
             Definition.Locators = LoadLocators(Uri);
 
-            Definition.AddRange(minimumLeadItemElements);
+            Definition.AddRange(definitionElements);
         }
 
         private static IDictionary<string, string> LoadLocators(Uri uri)
@@ -86,7 +86,7 @@ namespace DraneTia.Xbrl.Data
         {
             var toHrefs = definitionArcNodes.Select(pa => pa.ToElement.Href.ToString()).Distinct().ToList();
 
-            var minimumLeadItems = definitionArcNodes
+            var rootItems = definitionArcNodes
                 .Where(pa => !toHrefs.Contains(pa.FromElement.Href.ToString()))
                 .OrderBy(pa => pa.Order)
                 .ThenBy(pa => pa.FromElement.Name)
@@ -94,16 +94,16 @@ namespace DraneTia.Xbrl.Data
                 .Distinct()
                 .ToList();
 
-            var minimumLeadItemElements = new List<DefinitionElement>();
+            var rootElements = new List<DefinitionElement>();
 
-            foreach (var minimumLeadItem in minimumLeadItems)
+            foreach (var rootItem in rootItems)
             {
-                var minimumLeadItemElement = new DefinitionElement(Definition, minimumLeadItem);
+                var rootElement = new DefinitionElement(Definition, rootItem);
 
-                minimumLeadItemElements.Add(minimumLeadItemElement);
+                rootElements.Add(rootElement);
             }
 
-            return minimumLeadItemElements;
+            return rootElements;
         }
 
         private void CheckForRecursion(DefinitionElement parentElement, Arc childArc)

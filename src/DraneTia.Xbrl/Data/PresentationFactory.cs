@@ -52,9 +52,9 @@ namespace DraneTia.Xbrl.Data {
 				Presentation.Id = GetIdOfDescription(roleRef);
 			}
 
-			var calculationArcNodes = this.GetArcs<PresentationArc>(doc, "presentation");
+			var presentationArcNodes = this.GetArcs<PresentationArc>(doc, "presentation");
 
-			var rootElements = FindRootLabels(calculationArcNodes);
+			var rootElements = FindRootLabels(presentationArcNodes);
 
 			var elements = new List<PresentationElement>();
 
@@ -70,7 +70,7 @@ namespace DraneTia.Xbrl.Data {
 
 			for (int i = 0; i < elements.Count; i++) {
 				var parentElement = elements[i];
-				var childArcsOfElement = calculationArcNodes.Where(ca => ca.FromElement == parentElement.Element);
+				var childArcsOfElement = presentationArcNodes.Where(ca => ca.FromElement == parentElement.Element);
 				foreach (var childArc in childArcsOfElement) {
 					var childElement = new PresentationElement(Presentation, childArc, parentElement);
 					CheckForRecursion(parentElement, childArc);
@@ -84,14 +84,14 @@ namespace DraneTia.Xbrl.Data {
 		/// <summary>
 		/// Finds the root labels.
 		/// </summary>
-		/// <param name="calculationArcNodes">The calculation arc nodes.</param>
+		/// <param name="presentationArcNodes">The presentation arc nodes.</param>
 		/// <returns></returns>
-		protected static List<IElement> FindRootLabels(List<PresentationArc> calculationArcNodes) {
+		protected static List<IElement> FindRootLabels(List<PresentationArc> presentationArcNodes) {
 
-			var toHrefs = calculationArcNodes.
+			var toHrefs = presentationArcNodes.
 				Select(pa => pa.ToElement.Href.ToString()).
 				Distinct().ToList();
-			return calculationArcNodes.
+			return presentationArcNodes.
 				Where(pa => !toHrefs.Contains(pa.FromElement.Href.ToString())).
 				OrderBy(pa => pa.Order).
 				ThenBy(pa => pa.FromElement.Name).

@@ -124,12 +124,12 @@ public sealed class TaxonomyFactory
         if (baseUri == null)
             throw new ArgumentNullException(nameof(baseUri));
 
-        var lbru = new LinkbaseRef
+        var linkbaseRef = new LinkbaseRef
         {
             Role = role,
             Href = new Uri(baseUri, relativePath)
         };
-        AddLinkbase(lbru);
+        AddLinkbase(linkbaseRef);
     }
 
     public void AddRole(Uri uri)
@@ -232,12 +232,12 @@ public sealed class TaxonomyFactory
 
         foreach (Hypercube hypercube in taxonomy.HypercubesList.ToList())
         {
-            bool hypercubeElements = hypercube.HypercubeElements
+            bool hasHypercubeItem = hypercube.HypercubeElements
                 .Select(he => new { he, sg = he.SchemaSetting.XmlSchemaElement.SubstitutionGroup })
                 .Where(a => a.sg.Namespace == xbrltNamespace && a.sg.Name == "hypercubeItem")
                 .Select(a => a.he).Any();
 
-            if (!hypercubeElements)
+            if (!hasHypercubeItem)
             {
                 taxonomy.HypercubesList.Remove(hypercube);
             }
@@ -328,9 +328,9 @@ public sealed class TaxonomyFactory
                 XDocument document = XDocumentFactory.GetXDocument(xmlSchema.SourceUri, true);
                 XNamespace link = Namespaces.Linkbase;
                 XNamespace xsNamespace = Namespaces.Schema;
-                foreach (var appinfo in document.Descendants(xsNamespace + "appinfo").SelectMany(appinfo => appinfo.Descendants(link + "linkbaseRef"), (appinfo, linkbase) => linkbase).ToList())
+                foreach (var linkbaseRefElement in document.Descendants(xsNamespace + "appinfo").SelectMany(appinfo => appinfo.Descendants(link + "linkbaseRef"), (appinfo, linkbase) => linkbase).ToList())
                 {
-                    Uri uri = Link.Parse(appinfo, xmlSchema.SourceUri);
+                    Uri uri = Link.Parse(linkbaseRefElement, xmlSchema.SourceUri);
 
                     var xdoc = XDocumentFactory.GetXDocument(uri, true);
                     var locs = xdoc.Descendants(link + "loc").ToList();
@@ -395,9 +395,9 @@ public sealed class TaxonomyFactory
             XDocument document = XDocumentFactory.GetXDocument(xmlSchema.SourceUri, true);
             XNamespace link = Namespaces.Linkbase;
             XNamespace xsNamespace = Namespaces.Schema;
-            foreach (var appinfo in document.Descendants(xsNamespace + "appinfo").SelectMany(appinfo => appinfo.Descendants(link + "linkbaseRef"), (appinfo, linkbase) => linkbase).ToList())
+            foreach (var linkbaseRefElement in document.Descendants(xsNamespace + "appinfo").SelectMany(appinfo => appinfo.Descendants(link + "linkbaseRef"), (appinfo, linkbase) => linkbase).ToList())
             {
-                LinkbaseRef item = LinkbaseRef.Parse(appinfo, xmlSchema.SourceUri);
+                LinkbaseRef item = LinkbaseRef.Parse(linkbaseRefElement, xmlSchema.SourceUri);
                 AddLinkbase(item);
             }
         }

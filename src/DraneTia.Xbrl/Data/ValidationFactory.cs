@@ -16,8 +16,8 @@ namespace DraneTia.Xbrl.Data
 
         internal void ProcessValidationLinkbaseRef()
         { 
-            var xsi = (XNamespace)"http://sbr-xbrl.org/2008/standard-validation-rules";
-            var gen = (XNamespace)"http://xbrl.org/2008/generic";
+            XNamespace sbr = "http://sbr-xbrl.org/2008/standard-validation-rules";
+            XNamespace gen = "http://xbrl.org/2008/generic";
             var document = XDocumentFactory.GetXDocument(this.Uri, true);
             foreach (XAttribute attribute in document.Root.Attributes())
             {
@@ -34,25 +34,25 @@ namespace DraneTia.Xbrl.Data
                 string roleRefDescription = LoadDescription(roleRef);
                 this.Validation.Description = roleRefDescription ?? this.Validation.Description;
             }
-            List<Arc> ValidationRuleNodeArcs = GetArcs<Arc, ValidationRule>(document, gen + "link", gen + "arc", xsi + "rule");
-            List<Arc> RootValidationRules = FindRootLabels(ValidationRuleNodeArcs);
+            List<Arc> validationRuleNodeArcs = GetArcs<Arc, ValidationRule>(document, gen + "link", gen + "arc", sbr + "rule");
+            List<Arc> rootValidationRules = FindRootLabels(validationRuleNodeArcs);
 
-            for (int i = 0; i < RootValidationRules.Count; i++)
+            for (int i = 0; i < rootValidationRules.Count; i++)
             {
-                var currentParentElement = RootValidationRules[i];
-                foreach (var definitionArc in ValidationRuleNodeArcs.Where(ca => ca.From == currentParentElement.To && !RootValidationRules.Contains(ca)))
+                var currentParentElement = rootValidationRules[i];
+                foreach (var childArc in validationRuleNodeArcs.Where(ca => ca.From == currentParentElement.To && !rootValidationRules.Contains(ca)))
                 {
-                    RootValidationRules.Add(definitionArc);
+                    rootValidationRules.Add(childArc);
                 }
             }
-            this.Validation.AddRange(RootValidationRules);
+            this.Validation.AddRange(rootValidationRules);
         }
 
-        protected static List<Arc> FindRootLabels(List<Arc> calculationArcNodes)
+        protected static List<Arc> FindRootLabels(List<Arc> arcNodes)
         {
             // an arc is a root if no other arc points to its source
-            List<string> toHrefs = calculationArcNodes.Select(pa => pa.To).Distinct().ToList();
-            return calculationArcNodes.Where(pa => !toHrefs.Contains(pa.From)).OrderBy(pa => pa.Order).Distinct().ToList();
+            List<string> toHrefs = arcNodes.Select(pa => pa.To).Distinct().ToList();
+            return arcNodes.Where(pa => !toHrefs.Contains(pa.From)).OrderBy(pa => pa.Order).Distinct().ToList();
         }
     }
 }

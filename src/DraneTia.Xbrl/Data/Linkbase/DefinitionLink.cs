@@ -48,9 +48,9 @@ namespace DraneTia.Xbrl.Data.Linkbase
 			var locatorElements = (from element in definitionLink.Descendants(linkNs + "loc") select element).ToList();
 			foreach (var locator in locatorElements)
 			{
-				string sttr = (string)locator.Attribute(xlinkNs + "label");
+				string label = (string)locator.Attribute(xlinkNs + "label");
 				Uri refUri = Link.Parse(locator, uri);
-				result[sttr] = HttpUtility.UrlDecode(refUri.ToString());
+				result[label] = HttpUtility.UrlDecode(refUri.ToString());
 			}
 			return result;
 		}

@@ -44,12 +44,12 @@ namespace DraneTia.Xbrl.Data.Linkbase
 				}
 			}
 			XNamespace schemaNs = Namespaces.Schema;
-			var imports2 = from import in xDoc.Descendants(schemaNs + "import")
+			var schemaImports = from import in xDoc.Descendants(schemaNs + "import")
 						   select import;
-			foreach (XElement linkbaseRef in imports2.ToList())
+			foreach (XElement schemaImport in schemaImports.ToList())
 			{
-				string link = linkbaseRef.Attribute("schemaLocation").Value;
-				Load(taxonomy, new Uri(uri, link));
+				string schemaLocation = schemaImport.Attribute("schemaLocation").Value;
+				Load(taxonomy, new Uri(uri, schemaLocation));
 			}
 		}
 
@@ -104,9 +104,9 @@ namespace DraneTia.Xbrl.Data.Linkbase
 			var locatorElements = (from element in elements.Descendants(linkNs + "loc") select element).ToList();
 			foreach (var locator in locatorElements)
 			{
-				string sttr = (string)locator.Attribute(xlinkNs + "label");
+				string label = (string)locator.Attribute(xlinkNs + "label");
 				Uri refUri = Link.Parse(locator, uri);
-				result[refUri.ToString()] = sttr;
+				result[refUri.ToString()] = label;
 			}
 			return result;
 		}

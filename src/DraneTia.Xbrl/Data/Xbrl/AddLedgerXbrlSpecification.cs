@@ -10,11 +10,11 @@ public sealed class AddLedgerXbrlSpecification(PresentationElement source) : Dra
 
     public override string GetDescription(string language)
     {
-        var base_description = _element.GetDescription(language);
+        var baseDescription = _element.GetDescription(language);
 
         return string.Format(
             CultureInfo.CurrentCulture,
             "Grootboekrekening XBRL-specificatie '{0}'",
-            base_description);
+            baseDescription);
     }
 }

@@ -6,15 +6,15 @@ namespace DraneTia.Xbrl.Data.Xbrl;
 public sealed class CustomDraneTiaElement : DraneTiaTransformationBase
 {
     private readonly XName _xname;
-    private readonly string _desciption;
+    private readonly string _description;
 
-    public CustomDraneTiaElement(XName xname, string desciption)
+    public CustomDraneTiaElement(XName xname, string description)
     {
         _xname = xname;
-        _desciption = desciption;
+        _description = description;
     }
 
-    public override string Description => _desciption;
+    public override string Description => _description;
 
     /// <summary>
     /// Gets the concept name.
@@ -34,7 +34,7 @@ public sealed class CustomDraneTiaElement : DraneTiaTransformationBase
 
     public override string PeriodType => string.Empty;
 
-    public override string GetDescription(string language) => _desciption;
+    public override string GetDescription(string language) => _description;
 
     #region IElement Members
 

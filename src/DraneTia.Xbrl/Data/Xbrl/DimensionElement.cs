@@ -28,7 +28,7 @@ public class DimensionElement
             if (IsTypedMember)
             {
                 //e.g. //xbrl/xmlns:typedMember/@dimension
-                processTypedMember(hypercubeElement);
+                ProcessTypedMember(hypercubeElement);
             }
             else
             {
@@ -79,7 +79,7 @@ public class DimensionElement
         };
     }
 
-    private void processTypedMember(HypercubeElement hypercubeElement)
+    private void ProcessTypedMember(HypercubeElement hypercubeElement)
     {
         var refValue = hypercubeElement.TypedDomainRef;
         var refParts = refValue.Split('#');

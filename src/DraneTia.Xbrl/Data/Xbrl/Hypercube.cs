@@ -60,9 +60,9 @@ namespace DraneTia.Xbrl.Data.Xbrl
                 }
 
                 var grandChildren = GetChildElements(item);
-                foreach (var item2 in grandChildren)
+                foreach (var grandChild in grandChildren)
                 {
-                    result.Add(DimensionElement.ForMember(item2));
+                    result.Add(DimensionElement.ForMember(grandChild));
                 }
             }
 

@@ -68,14 +68,14 @@ internal class HypercubeFactory(Taxonomy taxonomy, Hypercube hypercube, Definiti
 
             foreach (var rootChild in allDefinition.ToList())
             {
-                foreach (var childArc2 in rootChild.DefinitionArcs.Where(a => a.From == to))
+                foreach (var targetArc in rootChild.DefinitionArcs.Where(a => a.From == to))
                 {
-                    HypercubeElement childElement2 = new(_hypercube, childArc2, childElement);
-                    CheckForRecursion(parentElement, childArc2);
+                    HypercubeElement targetElement = new(_hypercube, targetArc, childElement);
+                    CheckForRecursion(parentElement, targetArc);
 
-                    hypercubeElements.Add(childElement2);
+                    hypercubeElements.Add(targetElement);
 
-                    AddChildViaTargetRole((DefinitionArc)childArc2, childElement2, childElement, hypercubeElements, targetRole);
+                    AddChildViaTargetRole((DefinitionArc)targetArc, targetElement, childElement, hypercubeElements, targetRole);
                 }
             }
         }

@@ -287,12 +287,12 @@ public sealed class PresentationElement : IElement
             Queue<string> queue = new();
             queue.Enqueue(XName.ToString());
 
-            PresentationElement? llpe = Parent;
-            for (; llpe != null; llpe = llpe.Parent)
+            PresentationElement? ancestor = Parent;
+            for (; ancestor != null; ancestor = ancestor.Parent)
             {
-                if (!llpe.IsAbstract() && llpe.IsTuple())
+                if (!ancestor.IsAbstract() && ancestor.IsTuple())
                 {
-                    queue.Enqueue(llpe.XName.ToString());
+                    queue.Enqueue(ancestor.XName.ToString());
                 }
             }
 

@@ -34,9 +34,9 @@ namespace DraneTia.Xbrl.Data.Xlink
 
         internal static T Parse<T>(XElement element) where T : Arc, new()
         {
-            var link = new T();
-            link.ParseElement(element);
-            return link;
+            var arc = new T();
+            arc.ParseElement(element);
+            return arc;
         }
 
         protected virtual void ParseElement(XElement element)

@@ -21,19 +21,19 @@ namespace DraneTia.Xbrl.Data.Xlink
 
             value = value.Replace("\r\n", " ").Trim();
             var parts = value.Split(':');
-            var name = string.Empty;
+            var prefix = string.Empty;
             var @namespace = string.Empty;
 
             if (parts.Length > 1)
             {
-                name = parts[0];
+                prefix = parts[0];
                 value = parts[1];
             }
 
             XNamespace xNamespace;
-            if (!string.IsNullOrEmpty(name))
+            if (!string.IsNullOrEmpty(prefix))
             {
-                xNamespace = element.GetNamespaceOfPrefix(name);
+                xNamespace = element.GetNamespaceOfPrefix(prefix);
             }
             else
             {
