@@ -67,8 +67,8 @@ namespace DraneTia.Xbrl.Data
                 throw new ArgumentNullException("result");
             }
 
-            XNamespace xmlns = Namespaces.Linkbase;
-            var footnoteXmlList = instanceXml.Elements(Namespaces.Xbrli + "xbrl").Elements(xmlns + "footnoteLink");
+            XNamespace link = Namespaces.Linkbase;
+            var footnoteXmlList = instanceXml.Elements(Namespaces.Xbrli + "xbrl").Elements(link + "footnoteLink");
 
             foreach(var item in footnoteXmlList)
             {
@@ -235,16 +235,16 @@ namespace DraneTia.Xbrl.Data
 
                             if(contextRef != null)
                             {
-                                var skey = contextRef.Value;
-                                _contextList.TryGetValue(skey, out context);
+                                var contextId = contextRef.Value;
+                                _contextList.TryGetValue(contextId, out context);
                             }
 
                             var unitRef = xmlElement.Attribute("unitRef");
 
                             if(unitRef != null)
                             {
-                                var skey = unitRef.Value;
-                                _unitList.TryGetValue(skey, out unit);
+                                var unitId = unitRef.Value;
+                                _unitList.TryGetValue(unitId, out unit);
                             }
 
                             decimals = (string)xmlElement.Attribute("decimals");
@@ -299,8 +299,8 @@ namespace DraneTia.Xbrl.Data
                                       .Elements(Namespaces.Xbrli + "context")
                                       .ToList())
             {
-                var ctxtFactory = new ContextFactory(instance);
-                var context = ctxtFactory.Parse(xmlContext);
+                var contextFactory = new ContextFactory(instance);
+                var context = contextFactory.Parse(xmlContext);
 
                 if(context != null)
                 {
@@ -550,9 +550,9 @@ namespace DraneTia.Xbrl.Data
                                        .Elements(Namespaces.Xbrli + "measure").ToList();
                     List<string> values = new List<string>();
 
-                    foreach(var xmlNumber in xmlNumerator)
+                    foreach(var xmlMeasure in xmlNumerator)
                     {
-                        values.Add(xmlNumber.Value);
+                        values.Add(xmlMeasure.Value);
                     }
 
                     divideUnit.UnitNumerator = values.AsReadOnly();
@@ -561,9 +561,9 @@ namespace DraneTia.Xbrl.Data
                                          .Elements(Namespaces.Xbrli + "measure").ToList();
                     values = new List<string>();
 
-                    foreach(var xmlNumber in xmlDenominator)
+                    foreach(var xmlMeasure in xmlDenominator)
                     {
-                        values.Add(xmlNumber.Value);
+                        values.Add(xmlMeasure.Value);
                     }
 
                     divideUnit.UnitDenominator = values.AsReadOnly();

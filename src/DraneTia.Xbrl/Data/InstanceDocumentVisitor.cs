@@ -3,10 +3,10 @@ using DraneTia.Xbrl.Data.Instances;
 
 namespace DraneTia.Xbrl.Data;
 
-public class InstanceDocumentVisitor(InstanceDocument instanceDocument, IValuesVisitor vistor)
+public class InstanceDocumentVisitor(InstanceDocument instanceDocument, IValuesVisitor visitor)
 {
     private readonly InstanceDocument _instanceDocument = instanceDocument;
-    private readonly IValuesVisitor _vistor = vistor;
+    private readonly IValuesVisitor _visitor = visitor;
 
     public void Execute()
     {
@@ -19,12 +19,12 @@ public class InstanceDocumentVisitor(InstanceDocument instanceDocument, IValuesV
         {
             if (valueItem is InstanceValueItem instanceValueItem)
             {
-                _vistor.VisitValueElement(valueItem.Element.Element, instanceValueItem.Value,
+                _visitor.VisitValueElement(valueItem.Element.Element, instanceValueItem.Value,
                     new InstanceDocumentVisitorContext(instanceValueItem, nesting));
             }
             else if (valueItem is TupleValueItem tupleValueItem)
             {
-                _vistor.VisitTupleElement(valueItem.Element.Element,
+                _visitor.VisitTupleElement(valueItem.Element.Element,
                     new InstanceDocumentVisitorContext(tupleValueItem, nesting));
                 VisitValues(tupleValueItem.Value.Values, nesting + 1);
             }

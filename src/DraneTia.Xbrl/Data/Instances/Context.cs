@@ -60,7 +60,7 @@ namespace DraneTia.Xbrl.Data.Instances
 			return result;
 		}
 
-		internal virtual bool CEqual(Context context)
+		internal virtual bool ContextEquals(Context context)
 		{
 			if (this == context) return true;
 			var result = IdentifierScheme == context.IdentifierScheme && IdentifierValue == context.IdentifierValue;
@@ -113,9 +113,9 @@ namespace DraneTia.Xbrl.Data.Instances
 			{
 				XElement scenario = new XElement(Namespaces.Xbrli + "scenario");
 
-				foreach (var _scenario in Scenarios)
+				foreach (var scenarioElement in Scenarios)
 				{
-					scenario.Add(_scenario);
+					scenario.Add(scenarioElement);
 				}
 
 				result.Add(scenario);
@@ -160,9 +160,9 @@ namespace DraneTia.Xbrl.Data.Instances
 			{
 				XElement segment = new XElement(Namespaces.Xbrli + "segment");
 
-				foreach (var _segment in Segments)
+				foreach (var segmentElement in Segments)
 				{
-					segment.Add(_segment);
+					segment.Add(segmentElement);
 				}
 
 				result.Add(segment);

@@ -30,12 +30,12 @@ namespace DraneTia.Xbrl.Data.Instances
 
 			if (UnitDenominator.Count > 0)
 			{
-				var numerator = new XElement(Namespaces.Xbrli + "unitDenominator");
-				divide.Add(numerator);
+				var unitDenominator = new XElement(Namespaces.Xbrli + "unitDenominator");
+				divide.Add(unitDenominator);
 				foreach (var item in UnitDenominator)
 				{
 					var element = new XElement(Namespaces.Xbrli + "measure", item);
-					numerator.Add(element);
+					unitDenominator.Add(element);
 				}
 			}
 			return result;

@@ -35,9 +35,9 @@ namespace DraneTia.Xbrl.Data.Instances
                 {
 					return int.Parse(ToString(namespaceName, name, value), NumberStyles.Integer, System.Globalization.CultureInfo.CurrentCulture);
                 }
-                catch (InvalidCastException ex2)
+                catch (InvalidCastException ex)
                 {
-					MessageLogger.LogError(ex2, MethodBase.GetCurrentMethod().DeclaringType.ToString());
+					MessageLogger.LogError(ex, MethodBase.GetCurrentMethod().DeclaringType.ToString());
 					ThrowException(namespaceName, name, value, "Integer");
                 }
             }
@@ -122,9 +122,9 @@ namespace DraneTia.Xbrl.Data.Instances
                 {
                     return DateTime.Parse(ToString(namespaceName, name, value), System.Globalization.CultureInfo.CurrentCulture);
                 }
-                catch (InvalidCastException ex2)
+                catch (InvalidCastException ex)
                 {
-                    MessageLogger.LogError(ex2, MethodBase.GetCurrentMethod().DeclaringType.ToString());
+                    MessageLogger.LogError(ex, MethodBase.GetCurrentMethod().DeclaringType.ToString());
                     ThrowException(namespaceName, name, value, "DateTime");
                 }
             }
@@ -145,9 +145,9 @@ namespace DraneTia.Xbrl.Data.Instances
                 {
                     return bool.Parse(ToString(namespaceName, name, value));
                 }
-                catch (InvalidCastException ex2)
+                catch (InvalidCastException ex)
                 {
-                    MessageLogger.LogError(ex2, MethodBase.GetCurrentMethod().DeclaringType.ToString());
+                    MessageLogger.LogError(ex, MethodBase.GetCurrentMethod().DeclaringType.ToString());
                     ThrowException(namespaceName, name, value, "Boolean");
                 }
 

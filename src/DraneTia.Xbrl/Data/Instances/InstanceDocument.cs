@@ -188,18 +188,18 @@ namespace DraneTia.Xbrl.Data.Instances
 		public string[] ValidatePartial(ValidationOptions options)
 		{
 			var validator = new InstanceValidator(options);
-			var erros = validator.Validate(this);
+			var errors = validator.Validate(this);
 
-			if (erros.Count == 0)
+			if (errors.Count == 0)
 			{
 				MessageLogger.LogInformation(string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} - Validation of document '{1}' passed.", MethodBase.GetCurrentMethod().DeclaringType, this.Path));
 			}
 			else
 			{
-				MessageLogger.LogInformation(string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} - Validation of document '{1}' failed with {2} errors.", MethodBase.GetCurrentMethod().DeclaringType, this.Path, erros.Count));
+				MessageLogger.LogInformation(string.Format(System.Globalization.CultureInfo.CurrentCulture, "{0} - Validation of document '{1}' failed with {2} errors.", MethodBase.GetCurrentMethod().DeclaringType, this.Path, errors.Count));
 			}
 
-			return erros.ToArray();
+			return errors.ToArray();
 		}
 
 		public string GetPrefixOfNamespace(string ns)
@@ -231,7 +231,7 @@ namespace DraneTia.Xbrl.Data.Instances
 			return new Footnote();
 		}
 
-		internal static void AddAddionalNamespaces(XElement root, Dictionary<string, XNamespace> namespaces)
+		internal static void AddAdditionalNamespaces(XElement root, Dictionary<string, XNamespace> namespaces)
 		{
 			foreach (var ns in namespaces)
 			{
@@ -251,7 +251,7 @@ namespace DraneTia.Xbrl.Data.Instances
 		{
 			Taxonomy.AddNamespaces(root);
 
-			AddAddionalNamespaces(root, _namespaces);
+			AddAdditionalNamespaces(root, _namespaces);
 		}
 
 		private void AddSchemaRef(XElement root)

@@ -14,10 +14,10 @@ namespace DraneTia.Xbrl.Data.Instances
 
 		public DateTime Instant { get; set; }
 
-		internal override bool CEqual(Context obj)
+		internal override bool ContextEquals(Context obj)
 		{
 			if (this == obj) return true;
-			var result = base.CEqual(obj);
+			var result = base.ContextEquals(obj);
 
 			if (result)
 			{

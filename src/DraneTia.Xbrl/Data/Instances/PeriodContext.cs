@@ -19,14 +19,14 @@ public sealed class PeriodContext : Context
 
     public DateTime EndDate { get; set; }
 
-    internal override bool CEqual(Context obj)
+    internal override bool ContextEquals(Context obj)
     {
         if (this == obj)
         {
             return true;
         }
 
-        var result = base.CEqual(obj);
+        var result = base.ContextEquals(obj);
         if (result)
         {
             if (obj is PeriodContext context)

@@ -29,7 +29,7 @@ public sealed class SingleUnit : Unit
         return result;
     }
 
-    internal override bool UEqual(Unit unit)
+    internal override bool UnitEquals(Unit unit)
     {
         if (this == unit)
         {

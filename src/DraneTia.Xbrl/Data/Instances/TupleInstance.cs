@@ -29,10 +29,10 @@ public sealed class TupleInstance : ValueContainer
 
     internal void AddElements(XContainer root)
     {
-        IElement[] values = _element.Children;
-        for (var index = 0; index < values.Length; index++)
+        IElement[] children = _element.Children;
+        for (var index = 0; index < children.Length; index++)
         {
-            IElement child = values[index];
+            IElement child = children[index];
             foreach (ValueItem valueItem in Values.Where(val => val.Element.XName == child.XName))
             {
                 var element = valueItem.CreateXElement();

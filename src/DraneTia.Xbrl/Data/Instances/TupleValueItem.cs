@@ -9,7 +9,7 @@ namespace DraneTia.Xbrl.Data.Instances;
 
 internal sealed class TupleValueItem : ValueItem
 {
-    public TupleValueItem(InstanceDocument id) : base(id)
+    public TupleValueItem(InstanceDocument instanceDocument) : base(instanceDocument)
     {
     }
 

@@ -23,7 +23,7 @@ public abstract class Unit
 
     internal abstract XElement CreateElement(XElement root);
 
-    internal virtual bool UEqual(Unit unit)
+    internal virtual bool UnitEquals(Unit unit)
     {
         return this == unit;
     }

@@ -118,7 +118,7 @@ namespace DraneTia.Xbrl.Data.Validation.Calculations
 				}
 				var query = (from value in documentValues
 							 let instanceValue = value as InstanceValueItem
-							 where instanceValue != null && instanceValue.Element.XName == child.XName && instanceValue.Context.CEqual(_context) && instanceValue.Unit.UEqual(_unit)
+							 where instanceValue != null && instanceValue.Element.XName == child.XName && instanceValue.Context.ContextEquals(_context) && instanceValue.Unit.UnitEquals(_unit)
 							 select new { instanceValue.Context, instanceValue.Unit, child.XName }).ToList();
 				if (query.Count != 0)
 				{
@@ -129,7 +129,7 @@ namespace DraneTia.Xbrl.Data.Validation.Calculations
 						return;
 					}
 					InstanceValueItem childValue = documentValues.Where(value => value.Context == query[0].Context && value.Element.XName == query[0].XName && (value as InstanceValueItem).Unit == query[0].Unit).First() as InstanceValueItem;
-					if (childValue != null && !childValue.IsNill && childValue.Unit.UEqual(_unit) && childValue.Value is decimal)
+					if (childValue != null && !childValue.IsNill && childValue.Unit.UnitEquals(_unit) && childValue.Value is decimal)
 					{
 						Sum += childValue.RoundPrecisionValue * child.Weight;
 						InferredPrecision = Math.Min(InferredPrecision, childValue.InferredPrecision);
