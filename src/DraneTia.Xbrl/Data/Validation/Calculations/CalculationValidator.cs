@@ -44,7 +44,7 @@ namespace DraneTia.Xbrl.Data.Validation.Calculations
 				{
 					InnerCalculator innerCalculator = new InnerCalculator(actualValue);
 					innerCalculator.Calculate(item.Children, documentValues);
-					if (innerCalculator.IsValid())
+					if (innerCalculator.IsInvalid())
 					{
 						result.Add(Resources.InvalidCalculation);
 					}
@@ -101,7 +101,7 @@ namespace DraneTia.Xbrl.Data.Validation.Calculations
 				return result;
 			}
 
-			internal bool IsValid()
+			internal bool IsInvalid()
 			{
 				return CompareTo() != 0;
 			}

@@ -75,12 +75,12 @@ namespace DraneTia.Xbrl.Data.Validation.FormulaLinkbase
                         string variableTo = (string)variableArc.Attribute(xlink + "to");
                         string variableName = (string)variableArc.Attribute("name");
 
-                        var substr = variableName.Split(':');
+                        var nameParts = variableName.Split(':');
                         string variablePrefix = "";
-                        if (substr.Length > 1)
+                        if (nameParts.Length > 1)
                         {
-                            variablePrefix = substr[0];
-                            variableName = substr[1];
+                            variablePrefix = nameParts[0];
+                            variableName = nameParts[1];
                         }
                         foreach (var variableFilterArc in parent.Elements(variable + "variableFilterArc").Where(el => (string)el.Attribute(xlink + "from") == variableTo))
                         {

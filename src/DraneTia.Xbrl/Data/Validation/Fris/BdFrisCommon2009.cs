@@ -31,9 +31,9 @@ namespace DraneTia.Xbrl.Data.Validation.Fris
 
         protected static void ValidateDecimalsAreInfinite(InstanceDocument document, List<string> result)
         {
-            foreach (var nvl in document.AllValues.Select(val => new {val, nv = val as InstanceValueItem}).Where(a => a.nv != null).Select(a => a.nv))
+            foreach (var valueItem in document.AllValues.Select(val => new {val, nv = val as InstanceValueItem}).Where(a => a.nv != null).Select(a => a.nv))
             {
-                if (nvl.Decimals != null && !nvl.Decimals.Equals("INF"))
+                if (valueItem.Decimals != null && !valueItem.Decimals.Equals("INF"))
                 {
                     result.Add(Resources.FrisValidateDecimalsAreInfiniteError);
                     break;

@@ -28,16 +28,15 @@ namespace DraneTia.Xbrl.Data.Validation.Fris
             {
                 result.Add(Resources.FrisOBValidateContextsError);
             }
-            foreach (var per in document.Contexts.Select(cnt => cnt as PeriodContext).Where(a => a != null).Select(a => a))
+            foreach (var periodContext in document.Contexts.Select(cnt => cnt as PeriodContext).Where(a => a != null))
             {
-                var startDate = per.StartDate;
+                var startDate = periodContext.StartDate;
                 if (startDate.Day != 1)
                 {
                     result.Add(Resources.FrisOBValidateContextsStartDateError);
                 }
-                startDate = per.EndDate;
-                startDate = startDate.AddDays(1);
-                if (startDate.Day != 1)
+                var dayAfterEndDate = periodContext.EndDate.AddDays(1);
+                if (dayAfterEndDate.Day != 1)
                 {
                     result.Add(Resources.FrisOBValidateContextsEndDateError);
                 }

@@ -60,11 +60,11 @@ internal class CbsFrisNt2010 : IFrisValidator
         ValidateUnit(document, result);
         ValidateValues(document, result);
 
-        FrisPwd2004.CheckForDoubleElemenntsWithSameContextAndUnit(document, result);
+        FrisPwd2004.CheckForDoubleElementsWithSameContextAndUnit(document, result);
         FrisPwd2004.CheckForDoubleTuples(document, result);
         FrisPwd2004.ElementsPartOfATupleMustNotAppearAtTheTopLevel(document, result);
         FrisPwd2004.EveryNonNilTupleMustContainAnElement(document, result);
-        FrisPwd2004.TopElevelTuplesMustNotBeNil(document, result);
+        FrisPwd2004.TopLevelTuplesMustNotBeNil(document, result);
 
         return result;
     }

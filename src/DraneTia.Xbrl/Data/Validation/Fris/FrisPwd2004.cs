@@ -8,16 +8,16 @@ namespace DraneTia.Xbrl.Data.Validation.Fris;
 internal static class FrisPwd2004
 {
     // Ensure that elements appear only once with the same context and unit
-    internal static void CheckForDoubleElemenntsWithSameContextAndUnit(InstanceDocument document, List<string> errors)
+    internal static void CheckForDoubleElementsWithSameContextAndUnit(InstanceDocument document, List<string> errors)
     {
-        if (CheckForDoubleElemenntsWithSameContextAndUnitInternal(errors, document.Values))
+        if (CheckForDoubleElementsWithSameContextAndUnitInternal(errors, document.Values))
         {
             foreach (TupleValueItem childTupleItem in document.AllValues
                 .Select(value => new { Value = value, tupValue = value as TupleValueItem })
                 .Where(a => a.tupValue != null)
                 .Select(a => a.tupValue))
             {
-                if (!CheckForDoubleElemenntsWithSameContextAndUnitInternal(errors, childTupleItem.Value.Values))
+                if (!CheckForDoubleElementsWithSameContextAndUnitInternal(errors, childTupleItem.Value.Values))
                     break;
             }
         }
@@ -59,7 +59,7 @@ internal static class FrisPwd2004
     }
 
     // Ensure that top level tuples are not nil
-    internal static void TopElevelTuplesMustNotBeNil(InstanceDocument document, List<string> errors)
+    internal static void TopLevelTuplesMustNotBeNil(InstanceDocument document, List<string> errors)
     {
         var instanceDoc = document.GenerateDocument();
 
@@ -72,7 +72,7 @@ internal static class FrisPwd2004
         }
     }
 
-    private static bool CheckForDoubleElemenntsWithSameContextAndUnitInternal(List<string> errors, IValueItem[] allValues)
+    private static bool CheckForDoubleElementsWithSameContextAndUnitInternal(List<string> errors, IValueItem[] allValues)
     {
         var returnValue = true;
 

@@ -37,11 +37,11 @@ namespace DraneTia.Xbrl.Data.Validation.Fris
             ValidateContexts(document, result);
             ValidateUnit(document, result);
             ValidateValues(document, result);
-            FrisPwd2004.CheckForDoubleElemenntsWithSameContextAndUnit(document, result);
+            FrisPwd2004.CheckForDoubleElementsWithSameContextAndUnit(document, result);
             FrisPwd2004.CheckForDoubleTuples(document, result);
             FrisPwd2004.ElementsPartOfATupleMustNotAppearAtTheTopLevel(document, result);
             FrisPwd2004.EveryNonNilTupleMustContainAnElement(document, result);
-            FrisPwd2004.TopElevelTuplesMustNotBeNil(document, result);
+            FrisPwd2004.TopLevelTuplesMustNotBeNil(document, result);
 
             return result;
         }
@@ -100,7 +100,7 @@ namespace DraneTia.Xbrl.Data.Validation.Fris
                 result.Add(Resources.FrisKvkEndDateBeforeTodayPeriodError);
             }
 
-            var dateOfAdopionForIssueOfFinancialStatements = DateTime.MaxValue;
+            var dateOfAdoptionForIssueOfFinancialStatements = DateTime.MaxValue;
             val = values.FirstOrDefault(val => val.Element.Name == "DateOfAdoptionForIssueOfFinancialStatements") as InstanceValueItem;
             if (val == null)
             {
@@ -108,16 +108,16 @@ namespace DraneTia.Xbrl.Data.Validation.Fris
             }
             else
             {
-                dateOfAdopionForIssueOfFinancialStatements = (DateTime)val.Value;
+                dateOfAdoptionForIssueOfFinancialStatements = (DateTime)val.Value;
             }
 
-            if (dateOfAdopionForIssueOfFinancialStatements > DateTime.Today)
+            if (dateOfAdoptionForIssueOfFinancialStatements > DateTime.Today)
             {
                 result.Add(Resources.FrisKvkDateOfAdoptionForIssueOfFinancialStatementsBeforeToday);
             }
 
 
-            if (dateOfAdopionForIssueOfFinancialStatements <= endDateForFinancialPeriod)
+            if (dateOfAdoptionForIssueOfFinancialStatements <= endDateForFinancialPeriod)
             {
                 result.Add(Resources.FrisKvkDateOfAdoptionForIssueOfFinancialStatementsAfterEndDataFinancial);
             }
@@ -149,7 +149,7 @@ namespace DraneTia.Xbrl.Data.Validation.Fris
 
             if (result.Count == 0)
             {
-                ValiateContextWithEndDataUseSameScenario(document, result);
+                ValidateContextWithEndDateUseSameScenario(document, result);
             }
 
         }
@@ -189,7 +189,7 @@ namespace DraneTia.Xbrl.Data.Validation.Fris
             }
         }
 
-        private static void ValiateContextWithEndDataUseSameScenario(InstanceDocument document, List<string> result)
+        private static void ValidateContextWithEndDateUseSameScenario(InstanceDocument document, List<string> result)
         {
             var validationResults = (from ctx in document.Contexts
                                      select new { context = ctx, instant = ctx as InstantContext })

@@ -18,14 +18,14 @@ namespace DraneTia.Xbrl.Data.Validation.Schema
 
         public IList<string> Validate(InstanceDocument document)
         {
-            var value = new List<string>();
+            var result = new List<string>();
             var doc = document.GetDocument();
             var schemaSet = document.Taxonomy.XmlSchemaSet;
             try
             {
                 doc.Validate(schemaSet, (s, e) =>
                 {
-                    value.Add(e.Message);
+                    result.Add(e.Message);
                     MessageLogger.LogWarning(string.Format(CultureInfo.CurrentCulture,
                         "{0} - XmlSchemaValidationException: '{1}'",
                         MethodInfo.GetCurrentMethod().DeclaringType,
@@ -37,9 +37,9 @@ namespace DraneTia.Xbrl.Data.Validation.Schema
                 MessageLogger.LogError(ex, string.Format(CultureInfo.CurrentCulture, 
                     "{0} - Unexpected XmlSchemaValidationException",
                     MethodInfo.GetCurrentMethod().DeclaringType));
-                value.Add(ex.Message);
+                result.Add(ex.Message);
             }
-            return value;
+            return result;
         }
 
         #endregion

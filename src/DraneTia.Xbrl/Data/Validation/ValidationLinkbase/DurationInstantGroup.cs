@@ -9,7 +9,7 @@ namespace DraneTia.Xbrl.Data.Validation.ValidationLinkbase
 
         public System.DateTime StartDate { get; set; }
         public System.DateTime EndDate { get; set; }
-        public System.DateTime InstanceDate { get; set; }
+        public System.DateTime InstantDate { get; set; }
 
         public override Dictionary<string, string> ToDictionary()
         {

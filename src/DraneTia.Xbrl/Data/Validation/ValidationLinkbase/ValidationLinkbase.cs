@@ -24,7 +24,7 @@ namespace DraneTia.Xbrl.Data.Validation.ValidationLinkbase
 
         public IList<string> Validate(InstanceDocument document)
         {
-            var value = new List<string>();
+            var result = new List<string>();
             var doc = document.GetDocument();
             var nav = doc.CreateNavigator();
             foreach (var validation in document.Taxonomy.ValidationList)
@@ -38,17 +38,17 @@ namespace DraneTia.Xbrl.Data.Validation.ValidationLinkbase
                 foreach (var rule in validation.ValidationRules)
                 {
                     var groups = GetContextGroups(doc, rule.ContextGroupingRole);
-                    var expr1 = XPathExpression.Compile(rule.ContextNodes);
-                    expr1.SetContext(ctx);
-                    var expr2 = XPathExpression.Compile(rule.Expression);
-                    expr2.SetContext(ctx);
+                    var contextNodesExpression = XPathExpression.Compile(rule.ContextNodes);
+                    contextNodesExpression.SetContext(ctx);
+                    var ruleExpression = XPathExpression.Compile(rule.Expression);
+                    ruleExpression.SetContext(ctx);
                     foreach (var group in groups)
                     {
                         ctx.ContextGroup = group.ToDictionary();
-                        foreach (XPathNavigator node in nav.Select(expr1))
+                        foreach (XPathNavigator node in nav.Select(contextNodesExpression))
                         {
                             ctx.ElementsUsed = new List<string>();
-                            if (!(bool)node.Evaluate(expr2))
+                            if (!(bool)node.Evaluate(ruleExpression))
                             {
                                 var sb = new StringBuilder();
                                 if (document.Taxonomy.DisplayValidationLinkbaseName)
@@ -77,16 +77,16 @@ namespace DraneTia.Xbrl.Data.Validation.ValidationLinkbase
                                         sb.AppendFormat("{0}, ", elementName);
                                     }
                                 }
-                                if (!value.Contains(sb.ToString()))
+                                if (!result.Contains(sb.ToString()))
                                 {
-                                    value.Add(sb.ToString());
+                                    result.Add(sb.ToString());
                                 }
                             }
                         }
                     }
                 }
             }
-            return value;
+            return result;
         }
 
         private static List<ContextGroup> GetContextGroups(XDocument doc, string contextGroupingRole)
@@ -130,127 +130,127 @@ namespace DraneTia.Xbrl.Data.Validation.ValidationLinkbase
         private static List<SingleContextGroup> GetSingleInstantGroups(XDocument doc)
         {
             var nsxbrli = Namespaces.Xbrli;
-            var value = new List<SingleContextGroup>();
+            var result = new List<SingleContextGroup>();
             foreach (var el in doc.Descendants(nsxbrli + "context").Elements(nsxbrli + "period").Elements(nsxbrli + "instant").ToList())
             {
-                XElement el1 = el.Parent.Parent;
+                XElement context = el.Parent.Parent;
                 var group = new SingleContextGroup();
-                group.ContextId = (string)el1.Attribute("id");
-                value.Add(group);
+                group.ContextId = (string)context.Attribute("id");
+                result.Add(group);
             }
-            return value;
+            return result;
         }
         private static List<SingleContextGroup> GetSingleDurationGroups(XDocument doc)
         {
             var nsxbrli = Namespaces.Xbrli;
-            var value = new List<SingleContextGroup>();
+            var result = new List<SingleContextGroup>();
             foreach (var el in doc.Descendants(nsxbrli + "context").Elements(nsxbrli + "period").Elements(nsxbrli + "startDate").ToList())
             {
-                var el1 = el.Parent.Parent;
+                var context = el.Parent.Parent;
                 var group = new SingleContextGroup();
-                group.ContextId = (string)el1.Attribute("id");
-                value.Add(group);
+                group.ContextId = (string)context.Attribute("id");
+                result.Add(group);
             }
-            return value;
+            return result;
         }
         private static List<MovementGroup> GetMovementAllGroups(XDocument doc)
         {
             var nsxbrli = Namespaces.Xbrli;
-            var value = new List<MovementGroup>();
+            var result = new List<MovementGroup>();
             foreach (var el in doc.Descendants(nsxbrli + "context").Elements(nsxbrli + "period").Elements(nsxbrli + "startDate").ToList())
             {
-                var el1 = el.Parent.Parent;
+                var context = el.Parent.Parent;
                 var group = new MovementGroup();
-                group.MovementId = (string)el1.Attribute("id");
+                group.MovementId = (string)context.Attribute("id");
                 group.StartDate = (System.DateTime)el;
-                group.EndDate = (System.DateTime)el1.Elements(nsxbrli + "period").Elements(nsxbrli + "endDate").Single();
-                value.Add(group);
+                group.EndDate = (System.DateTime)context.Elements(nsxbrli + "period").Elements(nsxbrli + "endDate").Single();
+                result.Add(group);
             }
             foreach (var el in doc.Descendants(nsxbrli + "context").Elements(nsxbrli + "period").Elements(nsxbrli + "instant").ToList())
             {
-                var el1 = el.Parent.Parent;
+                var context = el.Parent.Parent;
                 var instant = (System.DateTime)el;
-                foreach (var group in value.Where(grp => grp.StartDate == instant.AddDays(1)))
+                foreach (var group in result.Where(grp => grp.StartDate == instant.AddDays(1)))
                 {
-                    group.PreviousId = (string)el1.Attribute("id");
+                    group.PreviousId = (string)context.Attribute("id");
                 }
-                foreach (var group in value.Where(grp => grp.EndDate == instant))
+                foreach (var group in result.Where(grp => grp.EndDate == instant))
                 {
-                    group.CurrentId = (string)el1.Attribute("id");
+                    group.CurrentId = (string)context.Attribute("id");
                 }
             }
-            return value;
+            return result;
         }
         private static List<DurationInstantGroup> GetInstantDurationGroups(XDocument doc)
         {
             var nsxbrli = Namespaces.Xbrli;
-            var value = new List<DurationInstantGroup>();
+            var result = new List<DurationInstantGroup>();
             foreach (var el in doc.Descendants(nsxbrli + "context").Elements(nsxbrli + "period").Elements(nsxbrli + "instant").ToList())
             {
-                var el1 = el.Parent.Parent;
+                var context = el.Parent.Parent;
                 var group = new DurationInstantGroup();
-                group.InstantId = (string)el1.Attribute("id");
-                group.InstanceDate = (System.DateTime)el;
-                value.Add(group);
+                group.InstantId = (string)context.Attribute("id");
+                group.InstantDate = (System.DateTime)el;
+                result.Add(group);
             }
             foreach (var el in doc.Descendants(nsxbrli + "context").Elements(nsxbrli + "period").Elements(nsxbrli + "startDate").ToList())
             {
-                var el1 = el.Parent.Parent;
+                var context = el.Parent.Parent;
                 var startDate = (System.DateTime)el;
-                foreach (var group in value.Where(grp => grp.InstanceDate.AddDays(1) == startDate))
+                foreach (var group in result.Where(grp => grp.InstantDate.AddDays(1) == startDate))
                 {
-                    group.DurationId = (string)el1.Attribute("id");
+                    group.DurationId = (string)context.Attribute("id");
                 }
             }
-            for (int i = value.Count - 1; i >= 0; i--)
+            for (int i = result.Count - 1; i >= 0; i--)
             {
-                if (string.IsNullOrEmpty(value[i].DurationId) || string.IsNullOrEmpty(value[i].InstantId))
+                if (string.IsNullOrEmpty(result[i].DurationId) || string.IsNullOrEmpty(result[i].InstantId))
                 {
-                    value.RemoveAt(i);
+                    result.RemoveAt(i);
                 }
             }
-            return value;
+            return result;
         }
         private static List<DurationInstantGroup> GetDurationInstantGroups(XDocument doc)
         {
             var nsxbrli = Namespaces.Xbrli;
-            var value = new List<DurationInstantGroup>();
+            var result = new List<DurationInstantGroup>();
             foreach (var el in doc.Descendants(nsxbrli + "context").Elements(nsxbrli + "period").Elements(nsxbrli + "startDate").ToList())
             {
-                var el1 = el.Parent.Parent;
+                var context = el.Parent.Parent;
                 var group = new DurationInstantGroup();
-                group.DurationId = (string)el1.Attribute("id");
+                group.DurationId = (string)context.Attribute("id");
                 group.StartDate = (System.DateTime)el;
-                group.EndDate = (System.DateTime)el1.Elements(nsxbrli + "period").Elements(nsxbrli + "endDate").Single();
-                value.Add(group);
+                group.EndDate = (System.DateTime)context.Elements(nsxbrli + "period").Elements(nsxbrli + "endDate").Single();
+                result.Add(group);
             }
             foreach (var el in doc.Descendants(nsxbrli + "context").Elements(nsxbrli + "period").Elements(nsxbrli + "instant").ToList())
             {
-                var el1 = el.Parent.Parent;
+                var context = el.Parent.Parent;
                 var instant = (System.DateTime)el;
-                foreach (var group in value.Where(grp => instant >= grp.StartDate && instant <= grp.EndDate))
+                foreach (var group in result.Where(grp => instant >= grp.StartDate && instant <= grp.EndDate))
                 {
-                    group.InstantId = (string)el1.Attribute("id");
+                    group.InstantId = (string)context.Attribute("id");
                 }
             }
-            for (int i = value.Count - 1 ; i >= 0 ; i--)
+            for (int i = result.Count - 1 ; i >= 0 ; i--)
             {
-                if (string.IsNullOrEmpty(value[i].DurationId) || string.IsNullOrEmpty(value[i].InstantId))
+                if (string.IsNullOrEmpty(result[i].DurationId) || string.IsNullOrEmpty(result[i].InstantId))
                 {
-                    value.RemoveAt(i);
+                    result.RemoveAt(i);
                 }
             }
-            return value;
+            return result;
         }
         private static List<SingleContextGroup> GetSingleGroups(XDocument doc)
         {
             var nsxbrli = Namespaces.Xbrli;
-            var value = new List<SingleContextGroup>();
+            var result = new List<SingleContextGroup>();
             foreach (var el in doc.Descendants(nsxbrli + "context").ToList())
             {
-                value.Add(new SingleContextGroup() { ContextId = (string)el.Attribute("id") });
+                result.Add(new SingleContextGroup() { ContextId = (string)el.Attribute("id") });
             }
-            return value;
+            return result;
         }
         private static List<MovementGroup> GetMovementCompleteGroups(XDocument doc)
         {

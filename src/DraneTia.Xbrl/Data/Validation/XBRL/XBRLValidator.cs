@@ -371,82 +371,82 @@ internal class XBRLValidator : IXBRLValidator
     {
         foreach (var itemValue in values)
         {
-            if (itemValue is InstanceValueItem ii)
+            if (itemValue is InstanceValueItem instanceValue)
             {
-                if (ii.Element.DataTypeName == "Decimal")
+                if (instanceValue.Element.DataTypeName == "Decimal")
                 {
-                    if (ii.IsNill)
+                    if (instanceValue.IsNill)
                     {
-                        if (ii.Decimals != null || ii.Precision != null)
+                        if (instanceValue.Decimals != null || instanceValue.Precision != null)
                         {
                             result.Add(
                                 string.Format(
                                     System.Globalization.CultureInfo.CurrentCulture,
                                     Properties.Resources.XbrlNoPrecisionWithNilItemError,
-                                    ii.Element.Name));
+                                    instanceValue.Element.Name));
                         }
                     }
-                    else if (ii.Decimals == null && ii.Precision == null)
+                    else if (instanceValue.Decimals == null && instanceValue.Precision == null)
                     {
                         result.Add(
                                 string.Format(
                                     System.Globalization.CultureInfo.CurrentCulture,
                                     Properties.Resources.XbrlPrecisionRequiredError,
-                                    ii.Element.Name));
+                                    instanceValue.Element.Name));
                     }
-                    else if (ii.Decimals != null && ii.Precision != null)
+                    else if (instanceValue.Decimals != null && instanceValue.Precision != null)
                     {
                         result.Add(
                                 string.Format(
                                     System.Globalization.CultureInfo.CurrentCulture,
                                     Properties.Resources.XbrlEitherPrecisionOrDecimalsError,
-                                    ii.Element.Name));
+                                    instanceValue.Element.Name));
                     }
                 }
-                else if (ii.Element.DataTypeName == "Monetary")
+                else if (instanceValue.Element.DataTypeName == "Monetary")
                 {
-                    if (ii.Unit == null)
+                    if (instanceValue.Unit == null)
                     {
                         result.Add(
                             string.Format(
                                 System.Globalization.CultureInfo.CurrentCulture,
                                 Properties.Resources.XbrlMonetaryNoUnitError,
-                                ii.Element.Name));
+                                instanceValue.Element.Name));
                     }
                     else
                     {
-                        var unit = (SingleUnit)ii.Unit;
+                        var unit = (SingleUnit)instanceValue.Unit;
                         if (unit.XmlNamespace != Xml.Namespaces.Iso4217.NamespaceName)
                         {
                             result.Add(
                                 string.Format(
                                     System.Globalization.CultureInfo.CurrentCulture,
                                     Properties.Resources.XbrlMonetaryInvalidUnitError,
-                                    ii.Element.Name,
+                                    instanceValue.Element.Name,
                                     unit.XmlNamespace));
                         }
                     }
                 }
-                else if (ii.Element.DataTypeName == "Shares")
+                else if (instanceValue.Element.DataTypeName == "Shares")
                 {
-                    if (ii.Unit == null)
+                    if (instanceValue.Unit == null)
                     {
                         result.Add(
                             string.Format(
                                 System.Globalization.CultureInfo.CurrentCulture,
                                 Properties.Resources.XbrlSharesNoUnitError,
-                                ii.Element.Name));
+                                instanceValue.Element.Name));
                     }
                     else
                     {
-                        var unit = (SingleUnit)ii.Unit;
+                        var unit = (SingleUnit)instanceValue.Unit;
                         if (unit.XmlNamespace != Xml.Namespaces.Xbrli.NamespaceName || unit.Measure != "shares")
                         {
                             result.Add(
                                 string.Format(
                                     System.Globalization.CultureInfo.CurrentCulture,
                                     Properties.Resources.XbrlSharesInvalidUnitError,
-                                    ii.Element.Name,
+                                    instanceValue.Element.Name,
                                     unit.XmlNamespace));
                         }
                     }
@@ -491,34 +491,34 @@ internal class XBRLValidator : IXBRLValidator
 
     private static void CheckValuesForEssenceAliasViolations(InstanceValueItem itemFrom, InstanceValueItem itemTo, List<string> result)
     {
-        var violates = true;
+        var consistent = true;
 
         if (itemFrom.Unit != itemTo.Unit)
         {
-            violates = violates && itemFrom.Unit.GetType() == itemTo.Unit.GetType();
+            consistent = consistent && itemFrom.Unit.GetType() == itemTo.Unit.GetType();
             if (itemFrom.Unit is SingleUnit sUnitFrom && itemTo.Unit is SingleUnit sUnitTo)
             {
-                violates = violates && sUnitFrom.Measure == sUnitTo.Measure;
+                consistent = consistent && sUnitFrom.Measure == sUnitTo.Measure;
             }
 
             if (itemFrom.Unit is MultipleMeasureUnit mmUnitFrom && itemTo.Unit is MultipleMeasureUnit mmUnitTo)
             {
-                violates = violates && CompareListsIngoringOrder(mmUnitFrom.Measures, mmUnitTo.Measures);
+                consistent = consistent && CompareListsIgnoringOrder(mmUnitFrom.Measures, mmUnitTo.Measures);
             }
 
             if (itemFrom.Unit is DivideMeasureUnit dmUnitFrom && itemTo.Unit is DivideMeasureUnit dmUnitTo)
             {
-                violates = violates && CompareListsIngoringOrder(dmUnitFrom.UnitDenominator, dmUnitTo.UnitDenominator);
-                violates = violates && CompareListsIngoringOrder(dmUnitFrom.UnitNumerator, dmUnitTo.UnitNumerator);
+                consistent = consistent && CompareListsIgnoringOrder(dmUnitFrom.UnitDenominator, dmUnitTo.UnitDenominator);
+                consistent = consistent && CompareListsIgnoringOrder(dmUnitFrom.UnitNumerator, dmUnitTo.UnitNumerator);
             }
         }
 
-        if (violates && itemFrom.Context == itemTo.Context)
+        if (consistent && itemFrom.Context == itemTo.Context)
         {
-            violates = (itemFrom.Value == null && itemTo.Value == null) || Equals(itemFrom.Value, itemTo.Value);
+            consistent = (itemFrom.Value == null && itemTo.Value == null) || Equals(itemFrom.Value, itemTo.Value);
         }
 
-        if (!violates)
+        if (!consistent)
         {
             result.Add(
                 string.Format(
@@ -529,7 +529,7 @@ internal class XBRLValidator : IXBRLValidator
         }
     }
 
-    private static bool CompareListsIngoringOrder<T>(IList<T> left, IList<T> right)
+    private static bool CompareListsIgnoringOrder<T>(IList<T> left, IList<T> right)
     {
         bool result = true;
 

@@ -40,11 +40,11 @@ internal abstract class XsltContextFunction : IXsltContextFunction
 
     protected static object GetContextItems(XbrlXsltContext myContext, XPathNodeIterator items, string contextName, bool addZeroIfEmpty)
     {
-        var ctx = myContext.ContextGroup![contextName];
+        var contextId = myContext.ContextGroup![contextName];
         var filteredItems = new List<XPathNavigator>();
         foreach (XPathNavigator item in items)
         {
-            if (item.GetAttribute("contextRef", string.Empty) == ctx)
+            if (item.GetAttribute("contextRef", string.Empty) == contextId)
             {
                 filteredItems.Add(item);
 
@@ -219,9 +219,9 @@ file class EmptyXPathNavigator : XPathNavigator
 
 file class MyXPathNodeIterator(List<XPathNavigator> nodes) : XPathNodeIterator
 {
-    private readonly IEnumerator<XPathNavigator> _nodesEnumerable = nodes.GetEnumerator();
+    private readonly IEnumerator<XPathNavigator> _nodesEnumerator = nodes.GetEnumerator();
 
-    public override XPathNavigator Current { [DebuggerStepThrough] get => _nodesEnumerable.Current; }
+    public override XPathNavigator Current { [DebuggerStepThrough] get => _nodesEnumerator.Current; }
 
     public override int CurrentPosition { [DebuggerStepThrough] get => 0; }
 
@@ -233,6 +233,6 @@ file class MyXPathNodeIterator(List<XPathNavigator> nodes) : XPathNodeIterator
     [DebuggerStepThrough]
     public override bool MoveNext()
     {
-        return _nodesEnumerable.MoveNext();
+        return _nodesEnumerator.MoveNext();
     }
 }
