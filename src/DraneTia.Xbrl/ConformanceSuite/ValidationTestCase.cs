@@ -41,9 +41,9 @@ public class ValidationTestCase
 				{
 					instanceDocument.Taxonomy.AddValidationLinkbase(item);
 				}
-				foreach (string item2 in instanceDocument.Validate())
+				foreach (string error in instanceDocument.Validate())
 				{
-					Errors.Add(item2);
+					Errors.Add(error);
 				}
 			}
 			result = Errors.Count == 0;
@@ -63,8 +63,8 @@ public class ValidationTestCase
 
 	private InstanceDocument LoadInstanceDocument()
 	{
-		string text = Path.Combine(_folder, _fileName);
+		string path = Path.Combine(_folder, _fileName);
 		Data.InstanceDocumentFactory instanceDocumentFactory = new Data.InstanceDocumentFactory();
-		return InstanceDocument = instanceDocumentFactory.Load(text);
+		return InstanceDocument = instanceDocumentFactory.Load(path);
 	}
 }

@@ -41,17 +41,17 @@ public class XsdTestCase
 
 	public bool Execute()
 	{
-		string text = Path.Combine(_folder, _fileName);
+		string path = Path.Combine(_folder, _fileName);
 		try
 		{
 			SchemaFactory schemaFactory = new SchemaFactory();
 			List<Uri> xsdFiles = new List<Uri>
 			{
-				new Uri(text)
+				new Uri(path)
 			};
 			XmlSchemaSet xmlSchemaSet = schemaFactory.GetXmlSchemaSet(xsdFiles, null);
 			TaxonomyFactory taxonomyFactory = new TaxonomyFactory();
-			taxonomyFactory.AddSchema(text);
+			taxonomyFactory.AddSchema(path);
 			taxonomyFactory.Process();
 			return taxonomyFactory.Taxonomy != null && xmlSchemaSet.Schemas().Cast<XmlSchema>().Any(schema => schema.SourceUri == xsdFiles[0].ToString());
 		}

@@ -190,14 +190,14 @@ namespace DraneTia.Xbrl.Data
 
         private void AddSourceAlias()
         {
-            IEnumerable<DefinitionLink.EssenceAlias> aliasses =
+            IEnumerable<DefinitionLink.EssenceAlias> aliases =
                 from dl in FromTaxonomy.DefinitionsList
                 from ea in dl.GetEssenceAlias()
                 select ea;
 
             var additional =
                 from el in _elementMappings
-                from m in aliasses
+                from m in aliases
                 where el.Key == m.From.XName.ToString()
                 select new {Key = m.To.XName.ToString(), el.Value};
 
@@ -208,7 +208,7 @@ namespace DraneTia.Xbrl.Data
 
             additional =
                 from el in _conceptIdMappings
-                from m in aliasses
+                from m in aliases
                 where el.Key == m.From.XName.ToString()
                 select new {Key = m.To.XName.ToString(), el.Value};
 
@@ -219,7 +219,7 @@ namespace DraneTia.Xbrl.Data
 
             additional =
                 from el in _avChanges
-                from m in aliasses
+                from m in aliases
                 where el.Key == m.From.XName.ToString()
                 select new {Key = m.To.XName.ToString(), el.Value};
 
@@ -256,7 +256,7 @@ namespace DraneTia.Xbrl.Data
 
             Taxonomy from = FromTaxonomy;
             Taxonomy to = ToTaxonomy;
-            var ctnanges =
+            var typeChanges =
                 from act in _versionXml.Elements(versioningNamespace + "action")
                 from ctc in act.Elements(ceNamespace + "conceptTypeChange")
                 select new {act, ctc} into x
@@ -267,14 +267,14 @@ namespace DraneTia.Xbrl.Data
                 where a.conceptDelete != null && a.conceptAdd != null
                 select a;
 
-            foreach (var ctnange in ctnanges)
+            foreach (var typeChange in typeChanges)
             {
-                var conceptDeletes = ctnange.conceptDelete.ToList();
-                var conceptAdds = ctnange.conceptAdd.ToList();
+                var conceptDeletes = typeChange.conceptDelete.ToList();
+                var conceptAdds = typeChange.conceptAdd.ToList();
                 if (conceptDeletes.Count != 1 || conceptAdds.Count != 1)
                 {
                     AddError("Action '{0}' wordt overgeslagen omdat er {1} conceptDelete en {2} conceptAdd elementen zijn.",
-                        ctnange.id, conceptDeletes.Count, conceptAdds.Count);
+                        typeChange.id, conceptDeletes.Count, conceptAdds.Count);
                     continue;
                 }
 
@@ -285,13 +285,13 @@ namespace DraneTia.Xbrl.Data
                 if (fromElement == null)
                 {
                     AddError("Action '{0}', conceptDelete '{1}' wordt overgeslagen omdat het element niet bestaat in de bron taxonomy.",
-                      ctnange.id, fromXName);
+                      typeChange.id, fromXName);
                     continue;
                 }
                 var toElement = to.Elements.SingleOrDefault(el => el.XName == toXName);
                 if (toElement == null)
                 {
-                    AddError("Action '{0}', conceptAdd '{1}' wordt overgeslagen omdat het element niet bestaat in de doel taxonomy.", ctnange.id, toXName);
+                    AddError("Action '{0}', conceptAdd '{1}' wordt overgeslagen omdat het element niet bestaat in de doel taxonomy.", typeChange.id, toXName);
                     continue;
                 }
                 if (!_elementMappings.ContainsKey(fromXName.ToString()))
@@ -300,7 +300,7 @@ namespace DraneTia.Xbrl.Data
                 }
                 else if (_elementMappings[fromXName.ToString()] != toXName.ToString())
                 {
-                    AddError("Action '{0}'. Meerdere mappings vanaf hetzelfde conceptDelete '{1}'", ctnange.id, fromXName);
+                    AddError("Action '{0}'. Meerdere mappings vanaf hetzelfde conceptDelete '{1}'", typeChange.id, fromXName);
                 }
 
             }

@@ -96,9 +96,9 @@ public static class ElementExtensions
     {
         foreach (var unit in instanceDocument.Units)
         {
-            if (unit is SingleUnit singeUnit)
+            if (unit is SingleUnit singleUnit)
             {
-                result.AppendFormat("{0}<br/>", singeUnit.Measure);
+                result.AppendFormat("{0}<br/>", singleUnit.Measure);
             }
         }
     }

@@ -249,12 +249,12 @@ internal class PdfGenerator
             var oldPageHeight = RdlcWidthToDouble(pageHeightControl);
             pageHeightControl.Value = DoubleToRdlcWidth(oldPageHeight * newTableWidth / oldPageWidth);
 
-            AddjustHeaderTextbox(rdlc, "TextInstanceDocument", newTableWidth - oldPageWidth);
-            AddjustHeaderTextbox(rdlc, "TextSchemaRef", newTableWidth - oldPageWidth);
+            AdjustHeaderTextbox(rdlc, "TextInstanceDocument", newTableWidth - oldPageWidth);
+            AdjustHeaderTextbox(rdlc, "TextSchemaRef", newTableWidth - oldPageWidth);
         }
     }
 
-    private static void AddjustHeaderTextbox(XElement rdlc, string name, double extraWidth)
+    private static void AdjustHeaderTextbox(XElement rdlc, string name, double extraWidth)
     {
         var clientWidth = rdlc
             .Descendants(_ns + "Textbox")
