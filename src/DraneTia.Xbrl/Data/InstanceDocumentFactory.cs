@@ -333,22 +333,20 @@ namespace DraneTia.Xbrl.Data
 
                 foreach(var valueItem in _instance.AllValues) 
                 {
-                    var value = valueItem;
-
-                    if(!string.IsNullOrEmpty(value.Id))
+                    if(!string.IsNullOrEmpty(valueItem.Id))
                     {
                         var footnotes = locs
                                    .SelectMany(loc => arcs, (loc, arc) => new { loc, arc })
                                    .SelectMany(a => allFootnotes, (a, footnote) => new { a, footnote })
                                    .Where(a => a.a.loc.Label == a.a.arc.From &&
                                        a.a.arc.To == a.footnote.Label &&
-                                       a.a.loc.Href == "#" + value.Id)
+                                       a.a.loc.Href == "#" + valueItem.Id)
                                    .Select(a => a.footnote)
                                    .ToList();
 
                         foreach(var footnote in footnotes)
                         {
-                            value.AddFootnote(footnote);
+                            valueItem.AddFootnote(footnote);
                         }
                     }
                 }
@@ -376,13 +374,12 @@ namespace DraneTia.Xbrl.Data
 
             static List<Footnote> GetAllFootnotes(XElement xml)
             {
-                var footnotes = xml
+                return xml
                                .Descendants(Namespaces.Linkbase + "footnote")
                                .Select(note => new { note, type = (string)note.Attribute(Namespaces.Xlink + "type")})
                                .Where(a => a.type == "resource")
                                .Select(a => Footnote.Parse(a.note))
                                .ToList();
-                return footnotes;
             }
         }
 

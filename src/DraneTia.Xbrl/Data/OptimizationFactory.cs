@@ -139,8 +139,7 @@ namespace DraneTia.Xbrl.Data {
         /// <param name="format">The format.</param>
         /// <param name="args">The args.</param>
         void AddError(string format, params object[] args) {
-            var errormessage = string.Format(System.Globalization.CultureInfo.CurrentCulture, format, args);
-            _errors.Add(errormessage);
+            _errors.Add(string.Format(System.Globalization.CultureInfo.CurrentCulture, format, args));
         }
 
         /// <summary>
@@ -164,8 +163,7 @@ namespace DraneTia.Xbrl.Data {
         /// <returns></returns>
         PresentationElement GetPresentationElementByName(XElement element) {
 
-            PresentationElement pe = null;
-            pe = _taxonomy.Presentations.
+            PresentationElement pe = _taxonomy.Presentations.
                 SelectMany(p => p.PresentationElements,
                     (p, pe) => new { p, pe }).
                 Where(a => a.pe.XName == element.Name && a.pe.HyrarchicalId == element.Value).Select(a => a.pe).FirstOrDefault();

@@ -530,9 +530,7 @@ public sealed class TaxonomyFactory
 
             foreach (string? role in GetRoles(presentationLinks))
             {
-                var taxonomyPresentation = new Presentation(taxonomy, uri.ToString())
-                {
-                };
+                var taxonomyPresentation = new Presentation(taxonomy, uri.ToString());
                 var factory = new PresentationFactory(taxonomyPresentation, uri, role);
                 factory.ProcessPresentationLinkbaseRef();
                 taxonomy.PresentationsList.Add(taxonomyPresentation);
@@ -565,9 +563,7 @@ public sealed class TaxonomyFactory
             /* Calculation linkbases */
             foreach (string? role in GetRoles(calculationLinks))
             {
-                var taxonomyCalculation = new Calculation(taxonomy, uri.ToString())
-                {
-                };
+                var taxonomyCalculation = new Calculation(taxonomy, uri.ToString());
                 var factory = new CalculationFactory(taxonomyCalculation, uri, role);
 
                 factory.ProcessCalculationLinkbaseRef();
@@ -607,9 +603,7 @@ public sealed class TaxonomyFactory
 
             foreach (string? role in GetRoles(definitionLinks))
             {
-                var taxonomyDefinition = new Definition(taxonomy, uri.ToString())
-                {
-                };
+                var taxonomyDefinition = new Definition(taxonomy, uri.ToString());
                 var factory = new DefinitionFactory(taxonomyDefinition, uri, role);
                 factory.ProcessDefinitionLinkbaseRef();
                 taxonomy.DefinitionsList.Add(taxonomyDefinition);
@@ -648,7 +642,7 @@ public sealed class TaxonomyFactory
         var rootElements = Taxonomy.RootElements;
         foreach (var item in rootElements)
         {
-            SetMinMaxOccurs((InstanceElement)item, 0);
+            SetMinMaxOccurs(item, 0);
         }
     }
 

@@ -584,16 +584,16 @@ namespace DraneTia.Xbrl.Data
                     {
                         string local = reader.LocalName;
                         string ns = reader.NamespaceURI;
-                        string element = XName.Get(local, ns).ToString();
-                        if ((XName) element == _versioningErrors)
+                        XName element = XName.Get(local, ns);
+                        if (element == _versioningErrors)
                         {
                             _inVersioningErrors = false;
                         }
-                        else if ((XName) element == _versioningWarnings)
+                        else if (element == _versioningWarnings)
                         {
                             _inVersioningWarnings = false;
                         }
-                        else if ((XName) element == _taxonomyVersioning)
+                        else if (element == _taxonomyVersioning)
                         {
                             _inTaxonomyVersioning = false;
                         }

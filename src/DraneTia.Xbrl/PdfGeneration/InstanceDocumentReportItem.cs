@@ -270,7 +270,7 @@ internal class InstanceDocumentReportItem
                     //er zijn geen tuples gevonden met de tagnaam
                     //We gaan alsnog met TupleValueItem sub-rapporteren om
                     //te kijken of er daaronder nog gegevens zitten, als dat zo is worden de gegevens ook gesubrapporteerd.
-                    var tupleValueItem = new TupleInstance((Taxonomy)null, (InstanceElement)null, (InstanceDocument)null);
+                    var tupleValueItem = new TupleInstance((Taxonomy)null, null, null);
                     AddElements(result, groupedContext, item, tupleValueItem, presentationNr, element.Children, nesting + 1);
                     addedTuplesReported = true;
                 }

@@ -143,7 +143,7 @@ internal class PdfGenerator
         newCells.Descendants(_ns + "Value").Single().Value =
             $"=Fields!Value{index.ToString(CultureInfo.InvariantCulture)}.Value";
 
-        var newCell = newCells.Descendants(_ns + "Textbox")
+        newCells.Descendants(_ns + "Textbox")
             .First(el => (string)el.Attribute("Name") == "TemplateValue")
             .Attribute("Name")!.Value = $"Value{controlId++}";
 
@@ -164,8 +164,7 @@ internal class PdfGenerator
             .Descendants(_ns + "Textbox")
             .First(el => (string)el.Attribute("Name") == "TemplateHeader");
 
-        var headerUid = $"Header{controlId++}";
-        headerTextBox.Attribute("Name")!.Value = headerUid;
+        headerTextBox.Attribute("Name")!.Value = $"Header{controlId++}";
         tableHeader.Add(newCells);
     }
 
@@ -183,8 +182,7 @@ internal class PdfGenerator
             .Descendants(_ns + "Textbox")
             .First(el => (string)el.Attribute("Name") == "TemplateFooter");
 
-        var uid = $"Footer{controlId++}";
-        footerTextBox.Attribute("Name")!.Value = uid;
+        footerTextBox.Attribute("Name")!.Value = $"Footer{controlId++}";
 
         tableFooter.Add(newCells);
     }

@@ -270,8 +270,7 @@ namespace DraneTia.Xbrl.Data.Instances
 		{
 			foreach (var item in Contexts)
 			{
-				var element = item.CreateElement();
-				root.Add(element);
+				root.Add(item.CreateElement());
 			}
 		}
 
@@ -279,8 +278,7 @@ namespace DraneTia.Xbrl.Data.Instances
 		{
 			foreach (var item in Units)
 			{
-				var element = item.CreateElement(root);
-				root.Add(element);
+				root.Add(item.CreateElement(root));
 			}
 		}
 
@@ -290,8 +288,7 @@ namespace DraneTia.Xbrl.Data.Instances
 
 			foreach (var item in Values)
 			{
-				var element = item.CreateXElement();
-				result.Add(element);
+				result.Add(item.CreateXElement());
 			}
 
 			root.Add(result.Where((el) => { return el.Parent == null; }));

@@ -74,7 +74,7 @@ internal sealed class InstanceValueItem : ValueItem
         {
             if (IsPercentage)
             {
-                return (decimal)Value * Convert.ToDecimal(100);
+                return (decimal)Value * 100;
             }
 
             return Value;
@@ -85,8 +85,7 @@ internal sealed class InstanceValueItem : ValueItem
     {
         get
         {
-            int precision = InferredPrecision;
-            return GetPrecisionValue(precision);
+            return GetPrecisionValue(InferredPrecision);
         }
     }
 
@@ -94,8 +93,7 @@ internal sealed class InstanceValueItem : ValueItem
     {
         get
         {
-            int precision = InferredPrecision;
-            return GetRoundPrecisionValue(precision);
+            return GetRoundPrecisionValue(InferredPrecision);
         }
     }
 

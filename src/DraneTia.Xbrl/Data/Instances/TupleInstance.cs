@@ -35,8 +35,7 @@ public sealed class TupleInstance : ValueContainer
             IElement child = children[index];
             foreach (ValueItem valueItem in Values.Where(val => val.Element.XName == child.XName))
             {
-                var element = valueItem.CreateXElement();
-                root.Add(element);
+                root.Add(valueItem.CreateXElement());
             }
         }
     }

@@ -102,7 +102,7 @@ public abstract class ValueContainer
 
     public IValueItem AddValue(XNamespace namespaceName, string name, Context context, object value)
     {
-        return AddValueInternal(namespaceName, name, context, null, null, (string)null, value);
+        return AddValueInternal(namespaceName, name, context, null, null, null, value);
     }
 
     public IValueItem AddUnitValue(string namespaceName, string name, Context context, Unit unit, object value)

@@ -120,8 +120,7 @@ namespace DraneTia.Xbrl.Data.Linkbase
 							 select element).ToList();
 			foreach (var arc in labelArcs)
 			{
-				Arc arc1 = Arc.Parse(arc);
-				result.Add(arc1);
+				result.Add(Arc.Parse(arc));
 			}
 			return result;
 		}
@@ -146,8 +145,7 @@ namespace DraneTia.Xbrl.Data.Linkbase
 				var labels = (from element in labelLinks.Descendants(linkNs + "label") select element).ToList();
 				foreach (var label in labels)
 				{
-					Label l = Parse(label);
-					result.Add(l);
+					result.Add(Parse(label));
 				}
 				return result;
 			}

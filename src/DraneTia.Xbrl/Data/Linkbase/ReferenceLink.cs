@@ -76,8 +76,7 @@ namespace DraneTia.Xbrl.Data.Linkbase
             var link = Namespaces.Linkbase;
             foreach (var node in xdoc.Descendants(link + "referenceArc").ToList())
             {
-                var arc = Arc.Parse<Arc>(node);
-                arcs.Add(arc);
+                arcs.Add(Arc.Parse<Arc>(node));
             }
             return arcs;
         }
@@ -145,7 +144,7 @@ namespace DraneTia.Xbrl.Data.Linkbase
             var dictionary = new Dictionary<string, string>();
             var xlink = Namespaces.Xlink;
             var link = Namespaces.Linkbase;
-            var list = xdoc.Descendants(link + "loc").Select(node => node).ToList();
+            var list = xdoc.Descendants(link + "loc").ToList();
             foreach (var node in list)
             {
                 var label = node.Attribute(xlink + "label").Value;
@@ -198,7 +197,7 @@ namespace DraneTia.Xbrl.Data.Linkbase
                 var xlink = Namespaces.Xlink;
                 var link = Namespaces.Linkbase;
 
-                var list = xdoc.Descendants(link + "reference").Select(node => node).ToList();
+                var list = xdoc.Descendants(link + "reference").ToList();
                 foreach (var node in list)
                 {
                     var reference = new Reference();

@@ -95,9 +95,7 @@ public sealed class CalculationElement : IElement
     {
         get
         {
-            var result = Calculation.GetChildElements(this).ToArray();
-
-            return result;
+            return Calculation.GetChildElements(this).ToArray();
         }
     }
 

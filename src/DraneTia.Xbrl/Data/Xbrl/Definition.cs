@@ -60,8 +60,6 @@ internal class Definition : LinkItem
     {
         List<DefinitionLink.EssenceAlias> essenceAliases = [];
 
-        var taxonomy = Taxonomy;
-
         foreach (var arc in DefinitionArcs.Where(
             arc => arc.ArcRole == ArcRoles.EssenceAlias).ToList())
         {
@@ -70,8 +68,8 @@ internal class Definition : LinkItem
 
             var essenceAlias = new DefinitionLink.EssenceAlias
             {
-                From = taxonomy.ElementsList.Single(el => el.Href.ToString() == fromHref),
-                To = taxonomy.ElementsList.Single(el => el.Href.ToString() == toHref)
+                From = Taxonomy.ElementsList.Single(el => el.Href.ToString() == fromHref),
+                To = Taxonomy.ElementsList.Single(el => el.Href.ToString() == toHref)
             };
 
             if (essenceAlias.From.DataTypeName != essenceAlias.To.DataTypeName)

@@ -17,8 +17,7 @@ namespace DraneTia.Xbrl.Data.Xbrl
         public override string GetDescription(string language)
         {
             var reference = _element.GetDescription(language);
-            var description = string.Format(CultureInfo.CurrentCulture, "DraneTia XBRL mapping hulp'{0}'", reference);
-            return description;
+            return string.Format(CultureInfo.CurrentCulture, "DraneTia XBRL mapping hulp'{0}'", reference);
         }
     }
 }

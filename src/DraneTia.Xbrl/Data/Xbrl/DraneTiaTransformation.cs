@@ -19,8 +19,7 @@ namespace DraneTia.Xbrl.Data.Xbrl
         {
             get
             {
-                var resource = GetDescription(_element.Presentation.Language);
-                return resource;
+                return GetDescription(_element.Presentation.Language);
             }
         }
 

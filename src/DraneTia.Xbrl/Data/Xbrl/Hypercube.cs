@@ -34,8 +34,7 @@ namespace DraneTia.Xbrl.Data.Xbrl
         {
             get
             {
-                var result = HypercubeElements.Where(he => he.SchemaSetting.XmlSchemaElement.SubstitutionGroup.Name == "item").OrderBy(he => he.Order).GroupBy(he => he.Id).Select(g => g.First()).ToArray();
-                return result;
+                return HypercubeElements.Where(he => he.SchemaSetting.XmlSchemaElement.SubstitutionGroup.Name == "item").OrderBy(he => he.Order).GroupBy(he => he.Id).Select(g => g.First()).ToArray();
             }
         }
 
@@ -43,8 +42,7 @@ namespace DraneTia.Xbrl.Data.Xbrl
         {
             get
             {
-                var result = HypercubeElements.Where(he => he.Type == "dimensionItem" || he.Type == "*").OrderBy(he => he.Order).GroupBy(he => he.Id).Select(g => g.First()).ToArray();
-                return result;
+                return HypercubeElements.Where(he => he.Type == "dimensionItem" || he.Type == "*").OrderBy(he => he.Order).GroupBy(he => he.Id).Select(g => g.First()).ToArray();
             }
         }
 
@@ -71,16 +69,14 @@ namespace DraneTia.Xbrl.Data.Xbrl
                 var baseElement = dimension.Element as BaseElement;
                 if (string.IsNullOrEmpty(baseElement.EnumerationValues))
                 {
-                    var dm = DimensionElement.ForMember(dimension);
-                    result.Add(dm);
+                    result.Add(DimensionElement.ForMember(dimension));
                 }
                 else
                 {
                     var enums = baseElement.EnumerationValues.Split('|');
                     foreach (var item in enums)
                     {
-                        var dm = DimensionElement.ForEnumeration(dimension, item);
-                        result.Add(dm);
+                        result.Add(DimensionElement.ForEnumeration(dimension, item));
                     }
                 }
             }
@@ -119,14 +115,12 @@ namespace DraneTia.Xbrl.Data.Xbrl
 
         internal List<HypercubeElement> GetRootElements()
         {
-            var result = HypercubeElements.Where(pe => pe.Parent == null).OrderBy(pe => pe.Order).ToList();
-            return result;
+            return HypercubeElements.Where(pe => pe.Parent == null).OrderBy(pe => pe.Order).ToList();
         }
 
         internal List<HypercubeElement> GetChildElements(HypercubeElement node)
         {
-            var result = HypercubeElements.Select(pe => new { pe, parent = pe.Parent }).Where(a => a.parent != null && a.parent == node).OrderBy(a => a.pe.Order).Select(a => a.pe).ToList();
-            return result;
+            return HypercubeElements.Select(pe => new { pe, parent = pe.Parent }).Where(a => a.parent != null && a.parent == node).OrderBy(a => a.pe.Order).Select(a => a.pe).ToList();
         }
 
         public ExplodedDomainMember[] ExplodeMembersWithDomains()

@@ -159,8 +159,7 @@ namespace DraneTia.Xbrl.Data.Xbrl
         {
             get
             {
-                var result = Hypercube.GetChildElements(this).ToArray();
-                return result;
+                return Hypercube.GetChildElements(this).ToArray();
             }
         }
 

@@ -297,10 +297,8 @@ public sealed class PresentationElement : IElement
             }
 
 #pragma warning disable CA1851 // Possible multiple enumerations of 'IEnumerable' collection.
-            string searchId = string.Join("|", queue.Reverse().ToArray());
-
+            return string.Join("|", queue.Reverse().ToArray());
 #pragma warning restore CA1851 // Possible multiple enumerations of 'IEnumerable' collection.
-            return searchId;
         }
     }
 

@@ -13,14 +13,12 @@ namespace DraneTia.Xbrl.Data.Xlink
 
         internal static Locator Create(string href, string label, string type)
         {
-            var locator = new Locator
+            return new Locator
             {
                 Href = href,
                 Label = label,
                 Type = type
             };
-
-            return locator;
         }
 
         internal static T Parse<T>(XElement element) where T : Locator, new()

@@ -267,8 +267,7 @@ namespace DraneTia.Xbrl.Data.Xml
 
         private XmlSchemaType GetSchemaType(XmlQualifiedName xname)
         {
-            var schemaType = _xmlSchemaSet.GlobalTypes[xname] as XmlSchemaType;
-            return schemaType;
+            return _xmlSchemaSet.GlobalTypes[xname] as XmlSchemaType;
         }
     }
 }

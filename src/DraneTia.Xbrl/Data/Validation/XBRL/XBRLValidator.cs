@@ -176,7 +176,6 @@ internal class XBRLValidator : IXBRLValidator
         var locators = doc
             .Descendants(link + "footnoteLink")
             .Descendants(link + "loc")
-            .Select(el => el)
             .ToList();
 
         var documentRoot = new Uri(new Uri(path ?? "http://localhost/dummy.xml").ToString());
@@ -329,11 +328,10 @@ internal class XBRLValidator : IXBRLValidator
         {
             if (itemValue.Element.PeriodType == "duration" && itemValue.Context is not PeriodContext && itemValue.Context is not ForeverContext)
             {
-                var error = Properties.Resources.XbrlItemRequiresPeriodOrForeverError;
                 result.Add(
                     string.Format(
                         System.Globalization.CultureInfo.CurrentCulture,
-                        error,
+                        Properties.Resources.XbrlItemRequiresPeriodOrForeverError,
                         itemValue.Element.XName,
                         itemValue.Context));
             }
@@ -351,11 +349,10 @@ internal class XBRLValidator : IXBRLValidator
         {
             if (itemValue.Element.PeriodType == "instant" && itemValue.Context is not InstantContext)
             {
-                var error = Properties.Resources.XbrlItemRequiresInstantError;
                 result.Add(
                     string.Format(
                         System.Globalization.CultureInfo.CurrentCulture,
-                        error,
+                        Properties.Resources.XbrlItemRequiresInstantError,
                         itemValue.Element.XName,
                         itemValue.Context));
             }

@@ -11,7 +11,6 @@ internal class TestPatternFunction : XsltContextFunction
 
         var myRegex = new Regex(pattern, RegexOptions.IgnoreCase);
 
-        var output = myRegex.IsMatch(arg);
-        return output;
+        return myRegex.IsMatch(arg);
     }
 }
