@@ -468,9 +468,9 @@ namespace DraneTia.Xbrl.Data
                 XNamespace xbrli = Namespaces.Xbrli;
                 var taxonomy = _instance.Taxonomy;
                 var scenario = xmlContext.Descendants(xbrli + "scenario").Elements();
-                var embededScenario = scenario.ToList();
+                var embeddedScenario = scenario.ToList();
 
-                foreach(var element in embededScenario)
+                foreach(var element in embeddedScenario)
                 {
                     try
                     {
