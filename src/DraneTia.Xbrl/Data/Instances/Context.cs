@@ -67,23 +67,19 @@ namespace DraneTia.Xbrl.Data.Instances
 
 			if (result)
 			{
-				result = Scenarios.Count == context.Scenarios.Count && Segments.Count == context.Segments.Count;
+				result = ElementsEqual(Scenarios, context.Scenarios) && ElementsEqual(Segments, context.Segments);
 			}
 
-			if (result)
+			return result;
+		}
+
+		private static bool ElementsEqual(IList<XElement> elements, IList<XElement> others)
+		{
+			var result = elements.Count == others.Count;
+
+			for (int i = 0; result && i < elements.Count; i++)
 			{
-				for (int i = 0; i < Scenarios.Count; i++)
-				{
-					XElement thisScenario = Scenarios[i];
-					XElement contextScenario = context.Scenarios[i];
-
-					result = result && Normalize(thisScenario).ToString() == Normalize(contextScenario).ToString();
-				}
-
-				for (int i = 0; i < Segments.Count; i++)
-				{
-					result = result && Normalize(Segments[i]).ToString() == Normalize(context.Segments[i]).ToString();
-				}
+				result = Normalize(elements[i]).ToString() == Normalize(others[i]).ToString();
 			}
 
 			return result;
