@@ -42,8 +42,8 @@ public class LinkbaseTestCase
 
     public bool Execute()
     {
-        XDocument xDocumentation = XDocument.Load(Path.Combine(_folder, _fileName));
-        foreach (Loc loc in Loc.Load(xDocumentation))
+        XDocument xdoc = XDocument.Load(Path.Combine(_folder, _fileName));
+        foreach (Loc loc in Loc.Load(xdoc))
         {
             loc.Validate();
         }
