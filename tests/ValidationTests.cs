@@ -116,10 +116,7 @@ public class ValidationTests
              "Elke context moet een scenario bevatten.",
              "De begindatum van het boekjaar ontbreekt.",
              "De einddatum van het boekjaar ontbreekt.",
-             "De einddatum van het boekjaar mag niet in de toekomst liggen.",
-             "De datum van vaststelling van de jaarrekening ontbreekt.",
-             "De datum van vaststelling van de jaarrekening mag niet in de toekomst liggen.",
-             "De datum van vaststelling van de jaarrekening moet na de einddatum van het boekjaar liggen."],
+             "De datum van vaststelling van de jaarrekening ontbreekt."],
             errors);
         Assert.Empty(Fixture.CreateInstance(taxonomy, "http://www.kvk.nl/other", "9912345").ValidateNoFris());
     }

@@ -30,6 +30,7 @@ namespace DraneTia.Xbrl.Data
             }
 
             if(!path.StartsWith("http://", StringComparison.OrdinalIgnoreCase) &&
+                !path.StartsWith("https://", StringComparison.OrdinalIgnoreCase) &&
                 !path.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
             {
                 path = "file://" + path;

@@ -57,7 +57,7 @@ public sealed class TaxonomyFactory
     {
         XDocument document = XDocument.Load(path);
         XNamespace transformationsNamespace = Namespaces.DraneTiaTransformations;
-        XElement? taxonomyHrefElement = document.Element(transformationsNamespace + "transformations").Element(transformationsNamespace + "taxonomyHref");
+        XElement? taxonomyHrefElement = document.Element(transformationsNamespace + "transformations")?.Element(transformationsNamespace + "taxonomyHref");
         if (taxonomyHrefElement != null)
         {
             return Load((string)taxonomyHrefElement);

@@ -9,6 +9,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -641,7 +642,7 @@ namespace DraneTia.Xbrl.Data
                 // First get mappings that only exist in schemas
                 foreach (KeyValuePair<string, string> element in _avChanges)
                 {
-                    text = text.Replace(element.Key, element.Value);
+                    text = Regex.Replace(text, Regex.Escape(element.Key) + @"(?![\w.-])", match => element.Value);
                 }
 
                 // Then proceed with mappings that exists in taxonomy presentation

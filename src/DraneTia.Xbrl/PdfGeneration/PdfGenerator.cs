@@ -33,27 +33,33 @@ internal class PdfGenerator
     {
         using var fileStream = new FileStream(path, FileMode.Create);
         var reportDefinition = GenerateTemporaryReportDefinition();
-        using var localReport = new LocalReport();
-        localReport.ReportPath = reportDefinition;
-        var instanceDocumentReportItems = InstanceDocumentReportItem.GetReportItems(
-            _instanceDocument,
-            _groupContexts,
-            RemoveEmptyElements);
-        var reportDataSource = new ReportDataSource(
-            "DraneTia_Xbrl_PdfGeneration_InstanceDocumentReportItem",
-            instanceDocumentReportItems);
-        localReport.DataSources.Add(reportDataSource);
-
-        var reportParameters = new List<ReportParameter>
+        try
         {
-            new("SchemaRef", _taxonomy.SchemaRef[0]),
-            new("Path", _instanceDocument.Path ?? string.Empty),
-        };
+            using var localReport = new LocalReport();
+            localReport.ReportPath = reportDefinition;
+            var instanceDocumentReportItems = InstanceDocumentReportItem.GetReportItems(
+                _instanceDocument,
+                _groupContexts,
+                RemoveEmptyElements);
+            var reportDataSource = new ReportDataSource(
+                "DraneTia_Xbrl_PdfGeneration_InstanceDocumentReportItem",
+                instanceDocumentReportItems);
+            localReport.DataSources.Add(reportDataSource);
 
-        localReport.SetParameters(reportParameters);
-        var bytes = localReport.Render("PDF", null, out _, out _, out _, out _, out _);
-        fileStream.Write(bytes, 0, bytes.Length);
-        File.Delete(reportDefinition);
+            var reportParameters = new List<ReportParameter>
+            {
+                new("SchemaRef", _taxonomy.SchemaRef[0]),
+                new("Path", _instanceDocument.Path ?? string.Empty),
+            };
+
+            localReport.SetParameters(reportParameters);
+            var bytes = localReport.Render("PDF", null, out _, out _, out _, out _, out _);
+            fileStream.Write(bytes, 0, bytes.Length);
+        }
+        finally
+        {
+            File.Delete(reportDefinition);
+        }
     }
 
     private string GenerateTemporaryReportDefinition()
@@ -103,7 +109,7 @@ internal class PdfGenerator
         SetColumnWidths(rdlc);
         SetPageWidth(rdlc);
 
-        var resultFile = Path.ChangeExtension(Path.GetTempFileName(), "rdlc");
+        var resultFile = Path.Combine(Path.GetTempPath(), Path.ChangeExtension(Path.GetRandomFileName(), "rdlc"));
         rdlc.Save(resultFile);
         return resultFile;
     }

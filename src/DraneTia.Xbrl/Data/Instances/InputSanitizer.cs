@@ -35,7 +35,7 @@ namespace DraneTia.Xbrl.Data.Instances
                 {
 					return int.Parse(ToString(namespaceName, name, value), NumberStyles.Integer, System.Globalization.CultureInfo.CurrentCulture);
                 }
-                catch (InvalidCastException ex)
+                catch (FormatException ex)
                 {
 					MessageLogger.LogError(ex, MethodBase.GetCurrentMethod().DeclaringType.ToString());
 					ThrowException(namespaceName, name, value, "Integer");
@@ -88,9 +88,9 @@ namespace DraneTia.Xbrl.Data.Instances
             {
                 try
                 {
-                    return (decimal)(ToDouble(namespaceName, name, value));
+                    return value is string text ? decimal.Parse(text, NumberStyles.Currency, CultureInfo.CurrentCulture) : (decimal)(ToDouble(namespaceName, name, value));
                 }
-                catch (InvalidCastException)
+                catch (FormatException)
                 {
                     // try to parse the value anyway, if the ToString doesn't succeed it throws a different exception
                     try
@@ -122,7 +122,7 @@ namespace DraneTia.Xbrl.Data.Instances
                 {
                     return DateTime.Parse(ToString(namespaceName, name, value), System.Globalization.CultureInfo.CurrentCulture);
                 }
-                catch (InvalidCastException ex)
+                catch (FormatException ex)
                 {
                     MessageLogger.LogError(ex, MethodBase.GetCurrentMethod().DeclaringType.ToString());
                     ThrowException(namespaceName, name, value, "DateTime");
@@ -145,7 +145,7 @@ namespace DraneTia.Xbrl.Data.Instances
                 {
                     return bool.Parse(ToString(namespaceName, name, value));
                 }
-                catch (InvalidCastException ex)
+                catch (FormatException ex)
                 {
                     MessageLogger.LogError(ex, MethodBase.GetCurrentMethod().DeclaringType.ToString());
                     ThrowException(namespaceName, name, value, "Boolean");

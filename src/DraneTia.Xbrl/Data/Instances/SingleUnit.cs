@@ -57,9 +57,9 @@ public sealed class SingleUnit : Unit
         var result = XmlNamespace;
         foreach (XAttribute attribute in root.Attributes())
         {
-            if (attribute.Value == XmlNamespace)
+            if (attribute.IsNamespaceDeclaration && attribute.Value == XmlNamespace)
             {
-                result = attribute.Name.LocalName;
+                result = attribute.Name.Namespace == XNamespace.Xmlns ? attribute.Name.LocalName : string.Empty;
             }
         }
 

@@ -240,7 +240,7 @@ public abstract class ValueContainer
             Value = value
         };
 
-        if (_values.Where(valueItem => valueItem.Element.Name == element.Name && valueItem.Context.Id == context.Id).Count() == 0)
+        if (_values.Where(valueItem => valueItem.Element.Name == element.Name && valueItem.Context?.Id == context?.Id).Count() == 0)
         {
             _values.Add(valueItem);
         }

@@ -25,8 +25,14 @@ namespace DraneTia.Xbrl.Data.Linkbase
 
 		private IDictionary<string, string> Locators { get; set; }
 
-		internal static void Load(Taxonomy taxonomy, Uri uri)
+		internal static void Load(Taxonomy taxonomy, Uri uri, HashSet<Uri> visited = null)
 		{
+			visited ??= new HashSet<Uri>();
+			if (!visited.Add(uri))
+			{
+				return;
+			}
+
 			XDocument xDoc = XDocumentFactory.GetXDocument(uri, true);
 			XNamespace ns = Namespaces.Linkbase;
 			IEnumerable<XElement> imports = from import in xDoc.Descendants(ns + "linkbaseRef")
@@ -48,8 +54,11 @@ namespace DraneTia.Xbrl.Data.Linkbase
 						   select import;
 			foreach (XElement schemaImport in schemaImports.ToList())
 			{
-				string schemaLocation = schemaImport.Attribute("schemaLocation").Value;
-				Load(taxonomy, new Uri(uri, schemaLocation));
+				string schemaLocation = (string)schemaImport.Attribute("schemaLocation");
+				if (schemaLocation != null)
+				{
+					Load(taxonomy, new Uri(uri, schemaLocation), visited);
+				}
 			}
 		}
 

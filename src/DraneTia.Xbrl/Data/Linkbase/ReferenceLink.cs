@@ -80,8 +80,14 @@ namespace DraneTia.Xbrl.Data.Linkbase
             }
             return arcs;
         }
-        internal static void Load(Taxonomy taxonomy, Uri uri)
+        internal static void Load(Taxonomy taxonomy, Uri uri, HashSet<Uri> visited = null)
         {
+            visited ??= new HashSet<Uri>();
+            if (!visited.Add(uri))
+            {
+                return;
+            }
+
             var xlink = Namespaces.Xlink;
             var doc = XDocumentFactory.GetXDocument(uri, true);
 
@@ -112,8 +118,11 @@ namespace DraneTia.Xbrl.Data.Linkbase
             var imports = doc.Descendants(schema + "import").ToList();
             foreach (var elem in imports)
             {
-                var schemaLocation = elem.Attribute("schemaLocation").Value;
-                Load(taxonomy, new Uri(uri, schemaLocation));
+                var schemaLocation = (string)elem.Attribute("schemaLocation");
+                if (schemaLocation != null)
+                {
+                    Load(taxonomy, new Uri(uri, schemaLocation), visited);
+                }
             }            
         }
         internal IList<ReferenceDetails> GetReferences(Uri uri)

@@ -87,7 +87,7 @@ public class DimensionElement
         if (refParts.Length > 1)
         {
             var fragment = refParts[1];
-            var fragmentParts = fragment.Split('_');
+            var fragmentParts = fragment.Split('_', 2);
 
             if (fragmentParts.Length > 1)
             {

@@ -64,7 +64,7 @@ namespace DraneTia.Xbrl.Data.Xlink
                 var xmlBase = current.Attribute(Namespaces.Xml + "base");
                 if (xmlBase != null)
                 {
-                    href = System.IO.Path.Combine((string)xmlBase, href);
+                    href = System.IO.Path.Combine(xmlBase.Value.Substring(0, xmlBase.Value.LastIndexOf('/') + 1), href);
                 }
             }
 

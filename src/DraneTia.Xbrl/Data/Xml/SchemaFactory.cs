@@ -244,9 +244,8 @@ namespace DraneTia.Xbrl.Data.Xml
                 }
                 catch (XmlSchemaException xmlSchemaException)
                 {
-                     if (tryCount < 10)
+                     if (tryCount < 10 && xmlSchemaException.SourceSchemaObject?.Parent is XmlSchema xmlSchema)
                      {                        
-                        var xmlSchema = xmlSchemaException.SourceSchemaObject.Parent as XmlSchema;
                         xmlSchemaSet.Remove(xmlSchema);
 
                         tryCount++;

@@ -106,7 +106,7 @@ internal class CbsFrisNt2010 : IFrisValidator
     private static void ValidateTheCbsIdentifier(string stringValue, List<string> result)
     {
         // --cbs "8 numeriek zonder spaties
-        if (stringValue.Replace(" ", string.Empty).Length != 8)
+        if (stringValue.Length != 8 || !stringValue.All(char.IsDigit))
             result.Add(Resources.FrisCBSValidateIdentifierError);
     }
 

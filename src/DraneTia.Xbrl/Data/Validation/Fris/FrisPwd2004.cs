@@ -49,7 +49,7 @@ internal static class FrisPwd2004
     internal static void EveryNonNilTupleMustContainAnElement(InstanceDocument document, List<String> errors)
     {
         if (document.AllValues.Select(value => new { Value = value, tupValue = value as TupleValueItem })
-            .Where(a => a.tupValue != null)
+            .Where(a => a.tupValue != null && !a.tupValue.IsNill)
             .Select(a => a.tupValue)
             .Where(value => value.Value.Values.Length == 0)
             .ToList().Count > 0)

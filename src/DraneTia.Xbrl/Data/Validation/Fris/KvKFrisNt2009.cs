@@ -95,7 +95,7 @@ namespace DraneTia.Xbrl.Data.Validation.Fris
                 result.Add(Resources.FrisKvkEndAfterStartDatePeriodError);
             }
 
-            if (endDateForFinancialPeriod > DateTime.Today)
+            if (endDateForFinancialPeriod != DateTime.MaxValue && endDateForFinancialPeriod > DateTime.Today)
             {
                 result.Add(Resources.FrisKvkEndDateBeforeTodayPeriodError);
             }
@@ -111,13 +111,13 @@ namespace DraneTia.Xbrl.Data.Validation.Fris
                 dateOfAdoptionForIssueOfFinancialStatements = (DateTime)val.Value;
             }
 
-            if (dateOfAdoptionForIssueOfFinancialStatements > DateTime.Today)
+            if (dateOfAdoptionForIssueOfFinancialStatements != DateTime.MaxValue && dateOfAdoptionForIssueOfFinancialStatements > DateTime.Today)
             {
                 result.Add(Resources.FrisKvkDateOfAdoptionForIssueOfFinancialStatementsBeforeToday);
             }
 
 
-            if (dateOfAdoptionForIssueOfFinancialStatements <= endDateForFinancialPeriod)
+            if (endDateForFinancialPeriod != DateTime.MaxValue && dateOfAdoptionForIssueOfFinancialStatements <= endDateForFinancialPeriod)
             {
                 result.Add(Resources.FrisKvkDateOfAdoptionForIssueOfFinancialStatementsAfterEndDataFinancial);
             }

@@ -412,15 +412,15 @@ internal class XBRLValidator : IXBRLValidator
                     }
                     else
                     {
-                        var unit = (SingleUnit)instanceValue.Unit;
-                        if (unit.XmlNamespace != Xml.Namespaces.Iso4217.NamespaceName)
+                        var unit = instanceValue.Unit as SingleUnit;
+                        if (unit?.XmlNamespace != Xml.Namespaces.Iso4217.NamespaceName)
                         {
                             result.Add(
                                 string.Format(
                                     System.Globalization.CultureInfo.CurrentCulture,
                                     Properties.Resources.XbrlMonetaryInvalidUnitError,
                                     instanceValue.Element.Name,
-                                    unit.XmlNamespace));
+                                    unit?.XmlNamespace));
                         }
                     }
                 }
@@ -436,15 +436,15 @@ internal class XBRLValidator : IXBRLValidator
                     }
                     else
                     {
-                        var unit = (SingleUnit)instanceValue.Unit;
-                        if (unit.XmlNamespace != Xml.Namespaces.Xbrli.NamespaceName || unit.Measure != "shares")
+                        var unit = instanceValue.Unit as SingleUnit;
+                        if (unit?.XmlNamespace != Xml.Namespaces.Xbrli.NamespaceName || unit.Measure != "shares")
                         {
                             result.Add(
                                 string.Format(
                                     System.Globalization.CultureInfo.CurrentCulture,
                                     Properties.Resources.XbrlSharesInvalidUnitError,
                                     instanceValue.Element.Name,
-                                    unit.XmlNamespace));
+                                    unit?.XmlNamespace));
                         }
                     }
                 }
@@ -492,7 +492,7 @@ internal class XBRLValidator : IXBRLValidator
 
         if (itemFrom.Unit != itemTo.Unit)
         {
-            consistent = consistent && itemFrom.Unit.GetType() == itemTo.Unit.GetType();
+            consistent = consistent && itemFrom.Unit?.GetType() == itemTo.Unit?.GetType();
             if (itemFrom.Unit is SingleUnit sUnitFrom && itemTo.Unit is SingleUnit sUnitTo)
             {
                 consistent = consistent && sUnitFrom.Measure == sUnitTo.Measure;

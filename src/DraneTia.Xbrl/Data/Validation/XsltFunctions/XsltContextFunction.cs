@@ -104,7 +104,7 @@ internal abstract class XsltContextFunction : IXsltContextFunction
         {
             foreach (XPathNavigator item in items)
             {
-                if (!string.IsNullOrEmpty(result))
+                if (items.Count > 1)
                 {
                     throw new ArgumentException("More than 1 node found", nameof(arg));
                 }
